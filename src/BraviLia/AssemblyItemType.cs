@@ -100,7 +100,7 @@ namespace BraviLia
             SignAssembly assembly = PeltelinSigns.CurAssembly;
 
             Name = assembly.Name;
-            Justify = Cadmanage.Properties.Settings.Default.userJustification;
+            Justify = Dralelin.Properties.Settings.Default.userJustification;
             Structure = assembly.Structure;
             // The area is stored as text with two decimals, for example 12.5 is stored as "12.50".
             AssemblyArea = assembly.Area.ToString("F2");

@@ -53,6 +53,24 @@ namespace BraviLia
             return p3d;
         }
 
+        /// <summary>
+        /// The middle of the range spanned by the elements' origins, in the elements' own units;
+        /// zero for an empty list. The elements may be unwritten clones, so only their own data is
+        /// read.
+        /// </summary>
+        public static Bentley.GeometryNET.DPoint3d FindCenterOfElements(List<Element> elements)
+        {
+            Bentley.GeometryNET.DPoint3d low = new Bentley.GeometryNET.DPoint3d(0, 0, 0);
+            Bentley.GeometryNET.DPoint3d high = low;
+            for (int i = 0; i < elements.Count; i++)
+            {
+                (elements[i] as DisplayableElement).GetSnapOrigin(out Bentley.GeometryNET.DPoint3d origin);
+                low = i == 0 ? origin : new Bentley.GeometryNET.DPoint3d(Math.Min(low.X, origin.X), Math.Min(low.Y, origin.Y), Math.Min(low.Z, origin.Z));
+                high = i == 0 ? origin : new Bentley.GeometryNET.DPoint3d(Math.Max(high.X, origin.X), Math.Max(high.Y, origin.Y), Math.Max(high.Z, origin.Z));
+            }
+            return new Bentley.GeometryNET.DPoint3d((low.X + high.X) / 2, (low.Y + high.Y) / 2, (low.Z + high.Z) / 2);
+        }
+
         public static uint GetGraphicGroupNumber(long id)
         {
             Element dgnElement = FindElementById(id);

@@ -318,6 +318,7 @@ namespace BraviLia
 
         public static void CmdUpdateStation(string unparsed)
         {
+            UpdatePost.UpdatePostWithStationsInDrawing();
         }
     }
 }

@@ -251,6 +251,8 @@ namespace Bentley.StandIn
         public AttachmentData AsAttachment;
         public List<ElementData> Elements = new List<ElementData>();
         public List<AttachmentData> Attachments = new List<AttachmentData>();
+        /// <summary>The model's alignments (Host.AddAlignment).</summary>
+        public List<AlignmentData> Alignments = new List<AlignmentData>();
 
         public IEnumerable<ElementData> AllElements() => Elements.SelectMany(e => e.SelfAndDescendants());
 

@@ -56,7 +56,7 @@ namespace APP.PeltelinSigns.Forms
             {
                 // The saved style is applied only if the active design file defines a style with
                 // that exact name; otherwise the combo box is left with no selection.
-                string teststyle = Cadmanage.Properties.Settings.Default.userLabelTextStyle;
+                string teststyle = Dralelin.Properties.Settings.Default.userLabelTextStyle;
                 // Clearing first keeps repeated calls from listing each style twice.
                 cbPanelTextStyle.Items.Clear();
                 foreach (Bentley.Interop.MicroStationDGN.TextStyle textStyle in ORDSignsApp.microstation.ActiveDesignFile.TextStyles)
@@ -80,13 +80,13 @@ namespace APP.PeltelinSigns.Forms
         private void btnPostCount_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             ORDSignsApp.microstation.MessageCenter.AddMessage("POST TEXT STYLE = " +
-                                                               Cadmanage.Properties.Settings.Default.userLabelTextStyle, "",
+                                                               Dralelin.Properties.Settings.Default.userLabelTextStyle, "",
                                                                Bentley.Interop.MicroStationDGN.MsdMessageCenterPriority.msdMessageCenterPriorityInfo, false);
             // The key-in makes the saved setting the active text style before the locate starts,
             // so the labels it draws use that style. It reads the stored setting, not the current
             // combo box selection.
             ORDSignsApp.microstation.CadInputQueue.SendKeyin("textstyle active \"" +
-                                                            Cadmanage.Properties.Settings.Default.userLabelTextStyle +
+                                                            Dralelin.Properties.Settings.Default.userLabelTextStyle +
                                                             "\"");
             // The post count label runs without a field check, since this section has no field
             // check boxes.
@@ -114,10 +114,10 @@ namespace APP.PeltelinSigns.Forms
                     return;
                 }
                 ORDSignsApp.microstation.MessageCenter.AddMessage("POST TEXT STYLE = " +
-                                                                 Cadmanage.Properties.Settings.Default.userLabelTextStyle, "",
+                                                                 Dralelin.Properties.Settings.Default.userLabelTextStyle, "",
                                                                  Bentley.Interop.MicroStationDGN.MsdMessageCenterPriority.msdMessageCenterPriorityInfo, false);
                 ORDSignsApp.microstation.CadInputQueue.SendKeyin("textstyle active \"" +
-                                                                Cadmanage.Properties.Settings.Default.userLabelTextStyle +
+                                                                Dralelin.Properties.Settings.Default.userLabelTextStyle +
                                                                 "\"");
                 ORDSignsApp.microstation.CommandState.StartLocate(new DrawPostLabelLocate());
 
@@ -148,10 +148,10 @@ namespace APP.PeltelinSigns.Forms
                 // The label is drawn by the locate command, so this method only sets up the style
                 // and hands control to it.
                 ORDSignsApp.microstation.MessageCenter.AddMessage("ASSEMBLY " +
-                                                                  " TEXT STYLE = " + Cadmanage.Properties.Settings.Default.userLabelTextStyle, "",
+                                                                  " TEXT STYLE = " + Dralelin.Properties.Settings.Default.userLabelTextStyle, "",
                                                                     Bentley.Interop.MicroStationDGN.MsdMessageCenterPriority.msdMessageCenterPriorityInfo, false);
                 ORDSignsApp.microstation.CadInputQueue.SendKeyin("textstyle active \"" +
-                                                                 Cadmanage.Properties.Settings.Default.userLabelTextStyle +
+                                                                 Dralelin.Properties.Settings.Default.userLabelTextStyle +
                                                                  "\"");
                 ORDSignsApp.microstation.CommandState.StartLocate(new DrawPanelLabelLocate());
             }
@@ -176,9 +176,9 @@ namespace APP.PeltelinSigns.Forms
             try
             {
                 // Collect user settings
-                string panelLayer = Cadmanage.Properties.Settings.Default.userLabelPanelLayer;
-                string postLayer = Cadmanage.Properties.Settings.Default.userLabelPostLayer;
-                string postcountLayer = Cadmanage.Properties.Settings.Default.userLabelPostCountLayer;
+                string panelLayer = Dralelin.Properties.Settings.Default.userLabelPanelLayer;
+                string postLayer = Dralelin.Properties.Settings.Default.userLabelPostLayer;
+                string postcountLayer = Dralelin.Properties.Settings.Default.userLabelPostCountLayer;
 
                 // Clear layer/level selections
                 cbPanelLayer.Items.Clear();

@@ -48,8 +48,8 @@ namespace APP.PeltelinSigns.Forms
         {
             try
             {
-                string pipeLayer = Cadmanage.Properties.Settings.Default.userConnectorLayer;
-                string JigLayer = Cadmanage.Properties.Settings.Default.userLabelJigLayer;
+                string pipeLayer = Dralelin.Properties.Settings.Default.userConnectorLayer;
+                string JigLayer = Dralelin.Properties.Settings.Default.userLabelJigLayer;
                 // Both lists are cleared first so that calling this again after the level table
                 // changes does not add duplicate entries.
                 cbConnectorLayer.Items.Clear();

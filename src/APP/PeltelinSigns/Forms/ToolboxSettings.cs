@@ -356,11 +356,11 @@ namespace APP.PeltelinSigns.Forms
                                 // classes use the panel folder plus the class "library" attribute.
                                 if (BraviLia.ORDSignsApp.appSettings.UseGuideSign(depth2Name2))
                                 {
-                                    panelBlockLibraryName = Cadmanage.Properties.Settings.Default.userCustomGuide;
+                                    panelBlockLibraryName = Dralelin.Properties.Settings.Default.userCustomGuide;
                                 }
                                 else
                                 {
-                                    panelBlockLibraryName = Cadmanage.Properties.Settings.Default.userPanelBlockFolder + depth2Name3;
+                                    panelBlockLibraryName = Dralelin.Properties.Settings.Default.userPanelBlockFolder + depth2Name3;
                                 }
                                 
                                 // A missing library file is logged once per Panel that refers to
@@ -473,7 +473,7 @@ namespace APP.PeltelinSigns.Forms
 
                                 // Every post uses the same single library file, not a per-class
                                 // library.
-                                var postBlockLibraryName = Cadmanage.Properties.Settings.Default.userPostBlockLib;
+                                var postBlockLibraryName = Dralelin.Properties.Settings.Default.userPostBlockLib;
 
                                 if (!File.Exists(postBlockLibraryName))
                                 {
@@ -494,7 +494,7 @@ namespace APP.PeltelinSigns.Forms
                                         Bentley.MstnPlatformNET.CellLibraryOptions.AddReferences)
                                         .FirstOrDefault(a => a.Name == blockName) == null)
                                     {
-                                        logSB.AppendLine("Line " + xmlLineInfo.LineNumber + ": Post \"" + blockName + "\" not found in \"" + Cadmanage.Properties.Settings.Default.userPostBlockLib + "\".");
+                                        logSB.AppendLine("Line " + xmlLineInfo.LineNumber + ": Post \"" + blockName + "\" not found in \"" + Dralelin.Properties.Settings.Default.userPostBlockLib + "\".");
                                     }
                                     else
                                     {
