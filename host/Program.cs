@@ -2,7 +2,7 @@
 // opens a new design file, loads BraviLia.dll and runs each command-line argument as a key-in,
 // printing the messages and prompts that follow and any failure.
 //   HostExample [--addin PATH] "key-in" ...
-// Without --addin the add-in is src/bin/Debug/net48/BraviLia.dll of the repository the exe is in.
+// Without --addin the add-in is the BraviLia.dll built beside the exe.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -65,24 +65,10 @@ namespace HostExample
             return 0;
         }
 
-        /// <summary>The add-in built in the repository: src/bin/Debug/net48/BraviLia.dll in the
-        /// nearest folder above the exe that has it (else above the working folder, for an exe
-        /// built outside the repository).</summary>
+        /// <summary>The add-in built beside the exe.</summary>
         static string FindAddIn()
         {
-            var relative = Path.Combine("src", "bin", "Debug", "net48", "BraviLia.dll");
-            foreach (var start in new[] { AppDomain.CurrentDomain.BaseDirectory, Environment.CurrentDirectory })
-            {
-                for (var dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
-                {
-                    var path = Path.Combine(dir.FullName, relative);
-                    if (File.Exists(path))
-                    {
-                        return path;
-                    }
-                }
-            }
-            return relative;
+            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BraviLia.dll");
         }
 
         static void PrintNewLines()

@@ -66,8 +66,8 @@ namespace BraviLia
 
         /// <summary>
         /// Angle of the line from the point to its perpendicular projection on the assembly's
-        /// alignment; zero when the assembly has no alignment or the point is off its ends. The point is in UORs and the
-        /// alignment geometry in meters, as in PlacementGuide.GetStation.
+        /// alignment; zero when the assembly has no alignment or the point is off its ends. The
+        /// point is in UORs and the alignment geometry in meters, as in PlacementGuide.GetStation.
         /// </summary>
         public Angle GetAngleFromPointToAlignment(DPoint3d point)
         {

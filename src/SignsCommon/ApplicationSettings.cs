@@ -25,6 +25,7 @@ namespace SignsCommon
         public ApplicationSettings(string appExecutableFolder, AppLogger log)
         {
             peltelinXmlDoc.panelDefs = panelDefs;
+            SignPanel.PanelDefs = panelDefs;
             peltelinXmlDoc.DocFolder = appExecutableFolder;
             peltelinXmlDoc.DocPath = Path.Combine(appExecutableFolder, CatalogFileName);
             peltelinXmlDoc.DefaultsPath = Path.Combine(appExecutableFolder, DefaultsFileName);

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Xml.Serialization;
 
 namespace SignsCommon
@@ -44,8 +46,35 @@ namespace SignsCommon
             }
         }
 
-        public string BlockName { get; set; } = string.Empty;
-        public string BlockLibrary { get; set; } = string.Empty;
+        /// <summary>
+        /// The catalog's panel definitions, set by ApplicationSettings.
+        /// </summary>
+        internal static List<PanelDef> PanelDefs { get; set; } = new List<PanelDef>();
+
+        private string blockName = string.Empty;
+        private string blockLibrary = string.Empty;
+
+        /// <summary>
+        /// Block and library come from the catalog definition of Application, PanelClass and
+        /// PanelName unless set; the assembly form sets only those three.
+        /// </summary>
+        public string BlockName
+        {
+            get { return blockName.Length > 0 ? blockName : (Def == null ? string.Empty : Def.PanelBlock); }
+            set { blockName = value ?? string.Empty; }
+        }
+
+        public string BlockLibrary
+        {
+            get { return blockLibrary.Length > 0 ? blockLibrary : (Def == null ? string.Empty : Def.ClassLibrary); }
+            set { blockLibrary = value ?? string.Empty; }
+        }
+
+        private PanelDef Def
+        {
+            get { return PanelDefs.FirstOrDefault(a => a.App == Application && a.ClassName == PanelClass && a.PanelName == PanelName); }
+        }
+
         public string PayName { get; set; } = string.Empty;
         public string PayItem { get; set; } = string.Empty;
         public string PanelOnlyPayItem { get; set; } = string.Empty;

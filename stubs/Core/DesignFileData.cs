@@ -180,6 +180,9 @@ namespace Bentley.StandIn
                 double s = t.Matrix.Multiply(new DVector3d(1, 0, 0)).Magnitude;
                 TextHeight *= s;
                 TextWidth *= s;
+                // The size is kept in TextHeight/TextWidth only; the rotation stays unscaled.
+                if (s > 0)
+                    Rotation = DMatrix3d.Scale(1 / s) * Rotation;
             }
             if (Kind == ElementKind.Cell)
             {

@@ -50,17 +50,11 @@ namespace Bentley.StandIn
             return addIn;
         }
 
+        /// <summary>Reads the attribute from the metadata only: on Mono, setting up a type that
+        /// cannot load (WPF) would also fail the add-in class that names it in a field.</summary>
         static bool IsAddInClass(Type t)
         {
-            try
-            {
-                return typeof(AddIn).IsAssignableFrom(t) && t.GetCustomAttributes(typeof(AddInAttribute), false).Length > 0;
-            }
-            catch (TypeLoadException)
-            {
-                // A type that cannot load here (WPF on Mono) is no add-in class.
-                return false;
-            }
+            return t.CustomAttributes.Any(a => a.AttributeType == typeof(AddInAttribute)) && t.IsSubclassOf(typeof(AddIn));
         }
 
         /// <summary>Runs a key-in of a loaded add-in; an unknown key-in throws ArgumentException, and

@@ -87,7 +87,8 @@ namespace BraviLia.Tests
                 SignType = "Single Column",
                 Option = "U-Channel",
                 BlockName = "SP-UCH",
-                PayItem = "700-1-11",
+                PayName = "700-1-11",
+                PayItem = "SINGLE POST SIGN, F&I GROUND MOUNT, UP TO 12 SF",
             };
             PeltelinSigns.CurAssembly = assembly;
             return assembly;

@@ -1,0 +1,136 @@
+using System.Linq;
+using Bentley.StandIn;
+using Xunit;
+
+namespace BraviLia.Tests
+{
+    public class LabelTests
+    {
+        static ElementData assembly, post;
+
+        /// <summary>An assembly and its post placed by the placement commands.</summary>
+        static void PlaceAssemblyAndPost()
+        {
+            TestDrawing.Open();
+            TestDrawing.NewAssembly("A1", "R1-1");
+            // The post choice stores the catalog's pay_name as the pay item number.
+            PeltelinSigns.CurAssembly.Post.PayName = "700-1-11";
+            PeltelinSigns.IsPlacementCmd = true;
+            ORDSignsApp.microstation.CommandState.StartPrimitive(new DrawSignPanels());
+            Host.DataPoint(100, 100);
+            PeltelinSigns.IsPlacementCmd = true;
+            ORDSignsApp.microstation.CommandState.StartPrimitive(new DrawSignPost());
+            Host.DataPoint(100, 90);
+            assembly = TestDrawing.Elements(SignsItemTypeLibrary.IsAssemblyElement).Single();
+            post = TestDrawing.Elements(SignsItemTypeLibrary.IsPostElement).Single();
+        }
+
+        /// <summary>As btnPanel_Click/btnPost_Click/btnPostCount_Click start it, then a pick.</summary>
+        static ElementData Label(Bentley.Interop.MicroStationDGN.ILocateCommandEvents command, ElementData picked, double x, double y)
+        {
+            ORDSignsApp.microstation.CadInputQueue.SendKeyin("textstyle active \"" + Dralelin.Properties.Settings.Default.userLabelTextStyle + "\"");
+            ORDSignsApp.microstation.CommandState.StartLocate(command);
+            Host.Pick(picked.Id, x, y);
+            return Labels().Last();
+        }
+
+        static ElementData[] Labels() => Host.ActiveModel.Elements.Where(e => e.FindItem("SignITL", "SignLabelIT") != null).ToArray();
+
+        static ElementData[] Shapes() => Host.ActiveModel.Elements.Where(e => e.FindItem("SignITL", "SignShapesIT") != null).ToArray();
+
+        static ElementData[] Connectors() => Host.ActiveModel.Elements.Where(e => e.FindItem("SignITL", "SignConnectorIT") != null).ToArray();
+
+        static CustomItemData LabelItem(ElementData label) => label.FindItem("SignITL", "SignLabelIT");
+
+        [Fact]
+        public void PanelAndPostLabelsCarryTheChosenFieldsIdAndType()
+        {
+            PlaceAssemblyAndPost();
+            // The first label style chooses panel name and size, post pay item and station.
+            var setting = PeltelinSigns.labelSettings.SignLabelSettings[0];
+            Assert.True(setting.PanelName && setting.PanelSize && !setting.PanelState && !setting.Shapes);
+
+            // A pick on the panel locates its assembly: the label's Id is the assembly's.
+            var panelLabel = Label(new DrawPanelLabelLocate(), assembly.Children[0], 100, 100);
+            var panelDef = PeltelinSigns.CurAssembly.Panels[0];
+            Assert.Equal(new[] { panelDef.PanelName, panelDef.PanelSize }, panelLabel.TextLines);
+            Assert.Equal(assembly.Id.ToString(), LabelItem(panelLabel).Values["Id"]);
+            Assert.Equal("PANEL", LabelItem(panelLabel).Values["Type"]);
+            Assert.Equal("False", LabelItem(panelLabel).Values["HasShape"]);
+
+            var postLabel = Label(new DrawPostLabelLocate(), post, 100, 90);
+            Assert.Equal(new[] { "700-1-11", "STA. N/A" }, postLabel.TextLines);
+            Assert.Equal(post.Id.ToString(), LabelItem(postLabel).Values["Id"]);
+            Assert.Equal("POST", LabelItem(postLabel).Values["Type"]);
+            Assert.Empty(Shapes());
+        }
+
+        [Fact]
+        public void PostCountLabelCountsTheAssemblysPosts()
+        {
+            PlaceAssemblyAndPost();
+
+            var label = Label(new DrawPostCountLabelLocate(), post, 100, 90);
+
+            Assert.Equal(new[] { "1 POST" }, label.TextLines);
+            Assert.Equal(post.Id.ToString(), LabelItem(label).Values["Id"]);
+            Assert.Equal("POSTCOUNT", LabelItem(label).Values["Type"]);
+        }
+
+        [Fact]
+        public void WithShapesOnTheLabelGetsAShapeThatGoesWithIt()
+        {
+            PlaceAssemblyAndPost();
+            var setting = PeltelinSigns.labelSettings.SignLabelSettings[0];
+            setting.Shapes = true;
+            try
+            {
+                var label = Label(new DrawPanelLabelLocate(), assembly, 100, 100);
+
+                Assert.Equal("True", LabelItem(label).Values["HasShape"]);
+                var shape = Shapes().Single();
+                Assert.Equal(label.Id.ToString(), shape.FindItem("SignITL", "SignShapesIT").Values["LabelId"]);
+
+                Bentley.DgnPlatformNET.Elements.Element.FromStandIn(label).DeleteFromModel();
+                Assert.Empty(Shapes());
+            }
+            finally
+            {
+                setting.Shapes = false;
+            }
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void DeletingAnAssemblyOrPostRemovesItsLabelsAndConnectors(bool deleteAssembly)
+        {
+            PlaceAssemblyAndPost();
+            Label(new DrawPanelLabelLocate(), assembly, 100, 100);
+            Label(new DrawPostLabelLocate(), post, 100, 90);
+            Assert.NotEmpty(Connectors());
+            var deleted = deleteAssembly ? assembly : post;
+            var kept = deleteAssembly ? post : assembly;
+
+            Bentley.DgnPlatformNET.Elements.Element.FromStandIn(deleted).DeleteFromModel();
+
+            Assert.Equal(new[] { kept.Id.ToString() }, Labels().Select(l => LabelItem(l).Values["Id"]));
+            Assert.Empty(Connectors());
+        }
+
+        [Fact]
+        public void NothingIsCleanedWhileAPlacementCommandRuns()
+        {
+            PlaceAssemblyAndPost();
+            Label(new DrawPostLabelLocate(), post, 100, 90);
+            int connectors = Connectors().Length;
+
+            PeltelinSigns.IsPlacementCmd = true;
+            Host.ActiveModel.Delete(post);
+            PeltelinSigns.IsPlacementCmd = false;
+
+            Assert.Single(Labels());
+            Assert.Equal(connectors, Connectors().Length);
+        }
+    }
+}

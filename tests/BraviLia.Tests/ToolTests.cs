@@ -1,0 +1,329 @@
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Xml.Linq;
+using Bentley.DgnPlatformNET.Elements;
+using Bentley.GeometryNET;
+using Bentley.StandIn;
+using Dralelin.Properties;
+using Xunit;
+
+namespace BraviLia.Tests
+{
+    /// <summary>Jobs 15-24: the Tools and Settings tab.</summary>
+    public class ToolTests
+    {
+        /// <summary>Places an R1-1 assembly at (x, y) and its post at (px, py) with the placement
+        /// commands; with an alignment, the post is placed along it (its first segment picked).</summary>
+        static (ElementData Assembly, ElementData Post) Place(string name, double x, double y, double px, double py, AlignmentData alignment = null)
+        {
+            TestDrawing.NewAssembly(name, "R1-1");
+            PeltelinSigns.IsPlacementCmd = true;
+            ORDSignsApp.microstation.CommandState.StartPrimitive(new DrawSignPanels());
+            Host.DataPoint(x, y);
+            PeltelinSigns.IsPlacementCmd = true;
+            if (alignment == null)
+            {
+                ORDSignsApp.microstation.CommandState.StartPrimitive(new DrawSignPost());
+            }
+            else
+            {
+                ORDSignsApp.microstation.CommandState.StartLocate(new DrawPostAlignmentLocate());
+                Host.Pick(alignment.Elements[0].Id, px, py);
+            }
+            Host.DataPoint(px, py);
+            return (Item("SignAssemblyIT", "Name", name).Single(), Item("SignPostIT", "AssemblyName", name).Single());
+        }
+
+        /// <summary>Labels the post at (x, y) with the Labels tab's post label command.</summary>
+        static ElementData LabelPost(ElementData post, double x, double y)
+        {
+            ORDSignsApp.microstation.CommandState.StartLocate(new DrawPostLabelLocate());
+            Host.Pick(post.Id, x, y);
+            return Item("SignLabelIT", "Id", post.Id.ToString()).Single();
+        }
+
+        /// <summary>The elements of the model (default: active) with the item type whose property has the value.</summary>
+        static ElementData[] Item(string itemType, string property = null, string value = null, ModelData model = null) =>
+            (model ?? Host.ActiveModel).Elements.Where(e => e.FindItem("SignITL", itemType) is CustomItemData i
+                && (property == null || (i.Values.TryGetValue(property, out var v) && v == value))).ToArray();
+
+        static string Value(ElementData e, string itemType, string property) => e.FindItem("SignITL", itemType).Values[property];
+
+        static string StationLine(ElementData label) => label.TextLines.Single(l => l.StartsWith("STA."));
+
+        [Fact]
+        public void ConnectDrawsALineFromTheAssemblyToThePost()
+        {
+            TestDrawing.Open();
+            Settings.Default.userConnectOnPlace = false;
+            var (assembly, post) = Place("SGN-001", 0, 0, 0, -10);
+            Assert.Empty(Item("SignConnectorIT"));
+
+            ORDSignsApp.microstation.CommandState.StartLocate(new DrawConnector());
+            Host.Pick(assembly.Id, 0, 0);
+            Host.Pick(post.Id, 0, -10);
+
+            var connector = Item("SignConnectorIT").Single();
+            Assert.Equal(assembly.Id.ToString(), Value(connector, "SignConnectorIT", "SourceItemId"));
+            Assert.Equal(post.Id.ToString(), Value(connector, "SignConnectorIT", "TargetItemId"));
+            Assert.Equal(assembly.GraphicGroup, connector.GraphicGroup);
+        }
+
+        [Fact]
+        public void RemoveAssociationEmptiesThePickedPostsOrAssemblysAlignment()
+        {
+            TestDrawing.Open();
+            var cl = Host.AddAlignment(Host.ActiveModel, "CL", AlignmentSegment.Line(new DPoint3d(0, 0, 0), new DPoint3d(100, 0, 0)));
+            var (assembly, post) = Place("SGN-001", 30, 10, 30, -5, cl);
+            new AssemblyItemType(Element.FromStandIn(assembly)).Alignment = "CL";
+            Assert.Equal("CL", Value(post, "SignPostIT", "Alignment"));
+
+            ORDSignsApp.microstation.CommandState.StartLocate(new RemoveAlignmentName());
+            Host.Pick(post.Id, 30, -5);
+            Assert.Equal("", Value(post, "SignPostIT", "Alignment"));
+            Assert.Equal("CL", Value(assembly, "SignAssemblyIT", "Alignment"));
+            Host.Pick(assembly.Id, 30, 10);
+            Assert.Equal("", Value(assembly, "SignAssemblyIT", "Alignment"));
+        }
+
+        /// <summary>DoWorkMatchScale's steps (a private method of the WPF tab), as it does them.</summary>
+        static void MatchScale()
+        {
+            foreach (Element element in ORDSignsApp.GetActiveDgnModel().GetGraphicElements())
+            {
+                if (SignsItemTypeLibrary.IsAssemblyElement(element))
+                {
+                    Element ele = Element.GetFromElementRef(element.GetNativeElementRef());
+                    if (element is CellHeaderElement cell)
+                    {
+                        DVector3d scale = cell.Scale;
+                        DPoint3d origin = new DPoint3d(0, 0, 0);
+                        cell.GetTransformOrigin(out origin);
+                        double fac = 1;
+                        if (scale.X > 1e-5)
+                        {
+                            fac = PeltelinSigns.GetAnnoScale / scale.X;
+                        }
+                        element.ApplyTransform(new Bentley.DgnPlatformNET.TransformInfo(DTransform3d.FromUniformScaleAndFixedPoint(origin, fac)));
+                        element.ReplaceInModel(ele);
+                        PeltelinSigns.RemoveConnector(cell);
+                        string asmName = PeltelinSigns.GetAssemblyNameFromAssembly(cell);
+                        Element post = PeltelinSigns.FindPostFromAssemblyName(asmName);
+                        if (post != null)
+                        {
+                            var ec = ORDSignsApp.microstation.ActiveModelReference.GetElementByID64((long)element.ElementId);
+                            var ep = ORDSignsApp.microstation.ActiveModelReference.GetElementByID64((long)post.ElementId);
+                            PlacementGuide.DrawConnectorLine(ec.AsCellElement(), ep.AsCellElement(), asmName, false, ec.GraphicGroup);
+                        }
+                    }
+                }
+            }
+        }
+
+        [Fact]
+        public void MatchAnnotationScaleScalesTheAssemblyAboutItsOriginAndRedrawsItsConnector()
+        {
+            TestDrawing.Open();
+            var (assembly, post) = Place("SGN-001", 5, 5, 5, -10);
+            var oldConnector = Item("SignConnectorIT").Single();
+            DRange3d before = assembly.Range;
+            Host.ActiveModel.AnnotationScale = 2;
+
+            MatchScale();
+
+            Assert.Equal(2, assembly.Scale.X, 6);
+            Assert.Equal(new DPoint3d(5, 5, 0), assembly.Origin);
+            Assert.Equal(2 * (before.High.X - before.Low.X), assembly.Range.High.X - assembly.Range.Low.X, 6);
+            var connector = Item("SignConnectorIT").Single();
+            Assert.NotEqual(oldConnector.Id, connector.Id);
+            Assert.Equal(post.Id.ToString(), Value(connector, "SignConnectorIT", "TargetItemId"));
+        }
+
+        [Fact]
+        public void UpdateStationKeyinRewritesAMovedPostsStationAndLabel()
+        {
+            TestDrawing.Open();
+            var cl = Host.AddAlignment(Host.ActiveModel, "CL", AlignmentSegment.Line(new DPoint3d(0, 0, 0), new DPoint3d(100, 0, 0)));
+            var (_, post) = Place("SGN-001", 30, 10, 30, -5, cl);
+            var label = LabelPost(post, 30, -15);
+            Assert.StartsWith("0+30", Value(post, "SignPostIT", "Station"));
+            Assert.StartsWith("STA. 0+30", StationLine(label));
+
+            post.Transform(DTransform3d.FromTranslation(new DVector3d(20, 0, 0)));
+            Host.RunKeyin("BRAVILIA UPDATE STATION");
+
+            Assert.StartsWith("0+50", Value(post, "SignPostIT", "Station"));
+            Assert.StartsWith("STA. 0+50", StationLine(label));
+        }
+
+        [Fact]
+        public void UpdatePayItemsTakesThePayItemOfTheCatalogPost()
+        {
+            TestDrawing.Open();
+            var (_, post) = Place("SGN-001", 0, 0, 0, -10);
+            // A drawing placed with an older catalog:
+            _ = new PostItemType(Element.FromStandIn(post)) { PayItemNumber = "700-0-00", PayItemDescription = "OLD" };
+
+            UpdatePost.UpdatePayItemsInDrawing();
+
+            Assert.Equal("700-1-11", Value(post, "SignPostIT", "PayItemNumber"));
+            Assert.Equal("SINGLE POST SIGN, F&I GROUND MOUNT, UP TO 12 SF", Value(post, "SignPostIT", "PayItemDescription"));
+        }
+
+        [Fact]
+        public void ChangeAlignmentWritesTheNewAlignmentAndStationToTheAssemblyAndPost()
+        {
+            TestDrawing.Open();
+            var cl = Host.AddAlignment(Host.ActiveModel, "CL", AlignmentSegment.Line(new DPoint3d(0, 0, 0), new DPoint3d(100, 0, 0)));
+            var cl2 = Host.AddAlignment(Host.ActiveModel, "CL2", AlignmentSegment.Line(new DPoint3d(10, -50, 0), new DPoint3d(110, -50, 0)));
+            var (assembly, post) = Place("SGN-001", 30, 10, 30, -5, cl);
+
+            ChangeAlignmentTool.InstallNewInstance();
+            Host.Pick(assembly.Id, 30, 10);
+            Host.Pick(cl2.Elements[0].Id, 40, -50);
+
+            Assert.Equal("CL2", Value(assembly, "SignAssemblyIT", "Alignment"));
+            Assert.Equal("CL2", Value(post, "SignPostIT", "Alignment"));
+            Assert.StartsWith("0+20", Value(post, "SignPostIT", "Station"));
+        }
+
+        [Fact]
+        public void CopyAssemblyPlacesACopyUnderTheNextName()
+        {
+            TestDrawing.Open();
+            var (assembly, post) = Place("SGN-001", 0, 0, 0, -10);
+            LabelPost(post, 0, -20);
+
+            CopyAssemblyTool.InstallNewInstance();
+            Host.Pick(assembly.Id, 0, 0);
+            Host.Motion(50, 0);
+            Host.DataPoint(50, 0);
+
+            var copy = Item("SignAssemblyIT", "Name", "SGN-002").Single();
+            Assert.Equal(50, copy.Origin.X, 6);
+            Assert.Equal(assembly.Children.Count(c => c.FindItem("SignITL", "SignPanelIT") != null),
+                copy.Children.Count(c => c.FindItem("SignITL", "SignPanelIT") != null));
+            var copiedPost = Item("SignPostIT", "AssemblyName", "SGN-002").Single();
+            Assert.Equal(50, copiedPost.Origin.X, 6);
+            Assert.Single(Item("SignLabelIT", "Id", copiedPost.Id.ToString()));
+            var connector = Item("SignConnectorIT", "SourceItemId", copy.Id.ToString()).Single();
+            Assert.Equal(copiedPost.Id.ToString(), Value(connector, "SignConnectorIT", "TargetItemId"));
+            Assert.Equal(2, Item("SignConnectorIT").Length);
+        }
+
+        [Fact]
+        public void MoveReferenceAttachmentMovesItAndRefreshesTheConnector()
+        {
+            TestDrawing.Open();
+            Settings.Default.userConnectOnPlace = false;
+            var assembly = Place("SGN-001", 0, 0, 0, -10).Assembly;
+            var reference = Host.File.AddModel("Posts");
+            Host.File.ActiveModel = reference;
+            PeltelinSigns.IsPlacementCmd = true;
+            ORDSignsApp.microstation.CommandState.StartPrimitive(new DrawSignPost());
+            Host.DataPoint(10, -10);
+            Host.File.ActiveModel = Host.File.Models[0];
+            var attachment = new AttachmentData { Model = reference, LogicalName = "ref1", FileName = Host.File.FileName };
+            reference.AsAttachment = attachment;
+            reference.DefaultLogicalName = "ref1";
+            Host.ActiveModel.Attachments.Add(attachment);
+            var post = Item("SignPostIT", model: reference).Single();
+            ORDSignsApp.microstation.CommandState.StartLocate(new DrawConnector());
+            Host.Pick(assembly.Id, 0, 0);
+            Host.Pick(post.Id, 10, -10);
+            var oldConnector = Item("SignConnectorIT").Single();
+            Settings.Default.userConnectOnPlace = true;
+
+            MoveReferenceAttachmentTool.InstallNewInstance();
+            Host.Pick(post.Id, 10, -10);
+            Host.Motion(20, -15);
+            Host.DataPoint(30, -20);
+
+            Assert.Equal(new DVector3d(20, -10, 0), attachment.ReferenceToMaster.Translation);
+            var connector = Item("SignConnectorIT").Single();
+            Assert.NotEqual(oldConnector.Id, connector.Id);
+            Assert.Contains(connector.Points, p => p.Y < -15);
+        }
+
+        [Fact]
+        public void CleanUpRemovesLabelsWhoseElementIsGone()
+        {
+            TestDrawing.Open();
+            var (_, post) = Place("SGN-001", 0, 0, 0, -10);
+            var label = LabelPost(post, 0, -20);
+            using (new SuspendElementEventHandler())
+            {
+                Host.ActiveModel.Delete(post);
+            }
+            Assert.True(label.InModel);
+
+            // WindowCleanUp.btnCleanUp_Click (WPF), as it does it:
+            foreach (long id in PeltelinSigns.GetLabelIdsFromDrawing().Distinct())
+            {
+                if (ElementUtility.FindElementById(id) == null)
+                {
+                    PeltelinSigns.DeleteLabelIdsFromDrawing(id);
+                }
+            }
+
+            Assert.False(label.InModel);
+        }
+        /// <summary>ToolboxSettings.ValidateCellsAvailable's steps (a private method of the WPF tab,
+        /// past its message boxes), as it does them: each catalog panel and post looked up in its
+        /// library, Cells.txt written with the counts.</summary>
+        static void ValidateCells()
+        {
+            var catalog = XDocument.Load(ORDSignsApp.appSettings.peltelinXmlDoc.PeltelinSignsXmlDocPath).Root;
+            var log = new StringBuilder();
+            int good = 0, all = 0;
+            foreach (var panel in catalog.Elements("SignPanels").Elements("Class").Elements("Panel"))
+            {
+                all++;
+                string blockName = (string)panel.Attribute("block"), className = (string)panel.Parent.Attribute("name");
+                string library = ORDSignsApp.appSettings.UseGuideSign(className) ? Settings.Default.userCustomGuide
+                    : Settings.Default.userPanelBlockFolder + (string)panel.Parent.Attribute("library");
+                if (Found(library, blockName))
+                    good++;
+            }
+            log.AppendLine("Panel cells passed: " + good + "/" + all).AppendLine("");
+            good = all = 0;
+            foreach (var option in catalog.Elements("SignPosts").Elements("Options").Elements("InstallationMethod").Elements("Mounting").Elements("State").Elements("SignType").Elements("Option"))
+            {
+                all++;
+                if (Found(Settings.Default.userPostBlockLib, (string)option.Attribute("block_name")))
+                    good++;
+            }
+            log.AppendLine("Post cells passed: " + good + "/" + all);
+            File.WriteAllText(ORDSignsApp.log.SignsAppLogFileSpec + "\\" + "Cells.txt", log.ToString());
+        }
+
+        static bool Found(string library, string blockName)
+        {
+            if (!File.Exists(library))
+                return false;
+            ORDSignsApp.microstation.AttachCellLibrary(library, Bentley.Interop.MicroStationDGN.MsdConversionMode.msdConversionModePrompt);
+            return ORDSignsApp.microstation.IsCellLibraryAttached && new Bentley.MstnPlatformNET.CellLibraryCollection(
+                Bentley.MstnPlatformNET.CellLibraryOptions.ForeignFiles | Bentley.MstnPlatformNET.CellLibraryOptions.Sort |
+                Bentley.MstnPlatformNET.CellLibraryOptions.AddReferences).FirstOrDefault(a => a.Name == blockName) != null;
+        }
+
+        [Theory]
+        [InlineData("Guide.cel", "Posts.cel", "Panel cells passed: 5/5", "Post cells passed: 4/4")]
+        [InlineData("Warning.cel", "Regulatory.cel", "Panel cells passed: 4/5", "Post cells passed: 0/4")]
+        public void ValidateCellsCountsTheCatalogCellsFoundInTheirLibraries(string guide, string posts, string panelLine, string postLine)
+        {
+            TestDrawing.Open();
+            Settings.Default.userCustomGuide = Path.Combine(TestDrawing.DataDir, guide);
+            Settings.Default.userPostBlockLib = Path.Combine(TestDrawing.DataDir, posts);
+            string report = Path.Combine(ORDSignsApp.log.SignsAppLogFileSpec, "Cells.txt");
+            File.Delete(report);
+
+            ValidateCells();
+
+            var lines = File.ReadAllLines(report);
+            Assert.Contains(panelLine, lines);
+            Assert.Contains(postLine, lines);
+        }
+    }
+}
