@@ -308,6 +308,8 @@ namespace Bentley.StandIn
         public List<ModelData> Models = new List<ModelData>();
         public List<LevelData> Levels = new List<LevelData>();
         public List<TextStyleData> TextStyles = new List<TextStyleData>();
+        /// <summary>The text style new text takes (key-in "textstyle active").</summary>
+        public string ActiveTextStyle = "";
         public List<ItemTypeLibraryData> ItemTypeLibraries = new List<ItemTypeLibraryData>();
         public int LastGraphicGroup;
         /// <summary>Master units to meters (1.0: master units are meters).</summary>

@@ -153,7 +153,7 @@ namespace Bentley.StandIn.Interop
             e.Rotation = Rotation;
             var style = Template != null
                 ? Host.File.TextStyles.FirstOrDefault(s => s.Name == ElementClass.DataOf(Template).TextStyle)
-                : Host.File.TextStyles.FirstOrDefault();
+                : Host.File.TextStyles.FirstOrDefault(s => s.Name == Host.File.ActiveTextStyle) ?? Host.File.TextStyles.FirstOrDefault();
             if (style != null)
             {
                 e.TextStyle = style.Name;
@@ -240,7 +240,17 @@ namespace Bentley.StandIn.Interop
 
     internal class CadInputQueueClass : CadInputQueue
     {
-        public void SendKeyin(string Keyin) => Host.Keyins.Add(Keyin);
+        /// <summary>Records the key-in; the one the add-in sends, textstyle active "NAME", makes
+        /// that style the one new text takes.</summary>
+        public void SendKeyin(string Keyin)
+        {
+            Host.Keyins.Add(Keyin);
+            const string textStyleActive = "textstyle active ";
+            if (Keyin.StartsWith(textStyleActive, StringComparison.OrdinalIgnoreCase))
+            {
+                Host.File.ActiveTextStyle = Keyin.Substring(textStyleActive.Length).Trim().Trim('"');
+            }
+        }
     }
 
     /// <summary>Configuration variables are the process's environment variables.</summary>

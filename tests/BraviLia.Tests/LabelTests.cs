@@ -13,8 +13,7 @@ namespace BraviLia.Tests
         {
             TestDrawing.Open();
             TestDrawing.NewAssembly("A1", "R1-1");
-            // The post choice stores the catalog's pay_name as the pay item number.
-            PeltelinSigns.CurAssembly.Post.PayName = "700-1-11";
+            Host.File.TextStyles.Add(new TextStyleData { Name = Dralelin.Properties.Settings.Default.userLabelTextStyle, Height = 0.5, Width = 0.4 });
             PeltelinSigns.IsPlacementCmd = true;
             ORDSignsApp.microstation.CommandState.StartPrimitive(new DrawSignPanels());
             Host.DataPoint(100, 100);
@@ -57,6 +56,8 @@ namespace BraviLia.Tests
             Assert.Equal(assembly.Id.ToString(), LabelItem(panelLabel).Values["Id"]);
             Assert.Equal("PANEL", LabelItem(panelLabel).Values["Type"]);
             Assert.Equal("False", LabelItem(panelLabel).Values["HasShape"]);
+            Assert.Equal(Dralelin.Properties.Settings.Default.userLabelTextStyle, panelLabel.TextStyle);
+            Assert.Equal(Dralelin.Properties.Settings.Default.userLabelPanelLayer, panelLabel.Level);
 
             var postLabel = Label(new DrawPostLabelLocate(), post, 100, 90);
             Assert.Equal(new[] { "700-1-11", "STA. N/A" }, postLabel.TextLines);

@@ -36,20 +36,6 @@ namespace BraviLia.Tests
             Host.DataPoint(x, y);
         }
 
-        /// <summary>TestDrawing.NewAssembly with each panel's block and library from its catalog
-        /// entry, as PeltelinSigns.UpdateAssembly sets them (NewAssembly leaves them empty).</summary>
-        static SignAssembly NewAssembly(string name, params string[] panelNames)
-        {
-            var assembly = TestDrawing.NewAssembly(name, panelNames);
-            foreach (var panel in assembly.Panels)
-            {
-                var def = ORDSignsApp.appSettings.panelDefs.First(d => d.PanelName == panel.PanelName);
-                panel.BlockName = def.PanelBlock;
-                panel.BlockLibrary = def.ClassLibrary;
-            }
-            return assembly;
-        }
-
         static ElementData AssemblyCell(string name) =>
             TestDrawing.Elements(e => new AssemblyItemType(e).IsValid && new AssemblyItemType(e).Name == name).Single();
 
@@ -63,7 +49,7 @@ namespace BraviLia.Tests
         {
             TestDrawing.Open();
             Settings.Default.userAngle = 0;
-            var assembly = NewAssembly("A-1", "R1-1", "W1-1");
+            var assembly = TestDrawing.NewAssembly("A-1", "R1-1", "W1-1");
 
             Assert.True(PlacePanelsAtPoint(100, 200));
 
@@ -87,7 +73,7 @@ namespace BraviLia.Tests
         public void CombinedAssemblyCellAlsoCarriesThePost()
         {
             TestDrawing.Open();
-            NewAssembly("C-1", "R1-1").Structure = "Panel and Post Combined";
+            TestDrawing.NewAssembly("C-1", "R1-1").Structure = "Panel and Post Combined";
 
             PlacePanelsAtPoint(50, 50);
 
@@ -101,7 +87,7 @@ namespace BraviLia.Tests
         public void AssemblyNameAlreadyPlacedIsRefused()
         {
             TestDrawing.Open();
-            NewAssembly("A-1", "R1-1");
+            TestDrawing.NewAssembly("A-1", "R1-1");
             PlacePanelsAtPoint(0, 0);
 
             Assert.False(PlacePanelsAtPoint(30, 0));
@@ -113,7 +99,7 @@ namespace BraviLia.Tests
         {
             TestDrawing.Open();
             Settings.Default.userAngle = 0;
-            NewAssembly("A-1", "R1-1");
+            TestDrawing.NewAssembly("A-1", "R1-1");
             var alignment = Host.AddAlignment(Host.ActiveModel, "CL-1", AlignmentSegment.Line(new DPoint3d(0, 0, 0), new DPoint3d(100, 100, 0)));
 
             PeltelinSigns.IsPlacementCmd = true;
@@ -139,7 +125,7 @@ namespace BraviLia.Tests
         {
             TestDrawing.Open();
             Settings.Default.userConnectOnPlace = connectOnPlace;
-            NewAssembly("A-1", "R1-1");
+            TestDrawing.NewAssembly("A-1", "R1-1");
             PlacePanelsAtPoint(100, 200);
 
             PlacePostAtPoint(100, 180);
@@ -168,7 +154,7 @@ namespace BraviLia.Tests
         {
             TestDrawing.Open();
             Settings.Default.userStationPrecision = "0.00";
-            NewAssembly("A-1", "R1-1");
+            TestDrawing.NewAssembly("A-1", "R1-1");
             PlacePanelsAtPoint(30, 20);
             var alignment = Host.AddAlignment(Host.ActiveModel, "CL-1", AlignmentSegment.Line(new DPoint3d(0, 0, 0), new DPoint3d(100, 0, 0)));
 
