@@ -65,31 +65,6 @@ namespace BraviLia
         }
 
         /// <summary>
-        /// The alignments of the active geometric model and of every attachment, the same ones
-        /// AlignmentUtility.SetCurrentAlignmentFromName searches.
-        /// </summary>
-        private static List<Alignment> GetAlignments()
-        {
-            List<Alignment> alignments = new List<Alignment>();
-            GeometricModel geometricModel = ConsensusConnectionEdit.GetActive().GetActiveGeometricModel();
-            if ((ConsensusItem)geometricModel != null)
-            {
-                alignments.AddRange(geometricModel.Alignments);
-            }
-            foreach (var dgnAttachment in DesignModelUtility.GetFilteredDgnAttachmentsFromActiveDgnModel(attachment => !attachment.IsMissingFile))
-            {
-                using (var consensusConnection = new ConsensusConnection(dgnAttachment))
-                {
-                    foreach (GeometricModel attachedGeometricModel in consensusConnection.GetAllGeometricModels())
-                    {
-                        alignments.AddRange(attachedGeometricModel.Alignments);
-                    }
-                }
-            }
-            return alignments;
-        }
-
-        /// <summary>
         /// The picked alignment is the one whose geometry passes nearest the data point; alignments
         /// whose ends the point lies beyond are skipped. The point is in UORs and the alignment
         /// geometry in meters, as in PlacementGuide.GetStation.
@@ -98,23 +73,7 @@ namespace BraviLia
         {
             DPoint3d master = point.FromUor();
             DPoint3d meters = new DPoint3d(PlacementGuide.ConvertMasterToMeter(master.X), PlacementGuide.ConvertMasterToMeter(master.Y), PlacementGuide.ConvertMasterToMeter(master.Z));
-            Alignment nearest = null;
-            double nearestDistance = double.MaxValue;
-            foreach (Alignment alignment in GetAlignments())
-            {
-                LinearPoint projection = alignment.LinearGeometry.ProjectPointOnPerpendicular(meters, 0.0001);
-                if (projection == null)
-                {
-                    continue;
-                }
-                double distance = Math.Sqrt((projection.Coordinates.X - meters.X) * (projection.Coordinates.X - meters.X) + (projection.Coordinates.Y - meters.Y) * (projection.Coordinates.Y - meters.Y));
-                if (distance < nearestDistance)
-                {
-                    nearest = alignment;
-                    nearestDistance = distance;
-                }
-            }
-            return nearest;
+            return DSPAlignmentLocate.FindAlignmentAt(meters, double.MaxValue);
         }
 
         protected override bool OnDataButton(DgnButtonEvent ev)

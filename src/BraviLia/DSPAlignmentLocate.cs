@@ -15,12 +15,19 @@ namespace BraviLia
     /// </summary>
     internal class DSPAlignmentLocate : ILocateCommandEvents
     {
+        protected virtual string CommandName => "Place Sign Panels Along Alignment";
+
+        protected virtual IPrimitiveCommandEvents PlacementCommand()
+        {
+            return new DrawSignPanelsAlignment();
+        }
+
         public void Accept(Element Element, ref Point3d Point, View View)
         {
             try
             {
                 SelectAlignment(Element, Point);
-                ORDSignsApp.microstation.CommandState.StartPrimitive(new DrawSignPanelsAlignment());
+                ORDSignsApp.microstation.CommandState.StartPrimitive(PlacementCommand());
             }
             catch (Exception ex)
             {
@@ -51,7 +58,7 @@ namespace BraviLia
 
         public void Start()
         {
-            ORDSignsApp.microstation.ShowCommand("Place Sign Panels Along Alignment");
+            ORDSignsApp.microstation.ShowCommand(CommandName);
             ORDSignsApp.microstation.ShowPrompt("Select Alignment");
         }
 
@@ -74,17 +81,26 @@ namespace BraviLia
             Point3d foot = chainable.ProjectPointOnPerpendicular2(point, app.Matrix3dIdentity());
             // The alignment geometry is in meters, as in PlacementGuide.GetStation.
             DPoint3d footMeters = new DPoint3d(PlacementGuide.ConvertMasterToMeter(foot.X), PlacementGuide.ConvertMasterToMeter(foot.Y), PlacementGuide.ConvertMasterToMeter(foot.Z));
+            PeltelinSigns.m_al = FindAlignmentAt(footMeters, 0.001);
+        }
+
+        /// <summary>
+        /// The alignment whose geometry passes nearest the point (meters), nearer than the given
+        /// distance; alignments whose ends the point lies beyond are skipped. Null when none is.
+        /// </summary>
+        internal static Alignment FindAlignmentAt(DPoint3d meters, double within)
+        {
             Alignment found = null;
-            double nearest = 0.001;
+            double nearest = within;
             foreach (Alignment alignment in GetAlignments())
             {
-                LinearPoint projection = alignment.LinearGeometry.ProjectPointOnPerpendicular(footMeters, 0.0001);
+                LinearPoint projection = alignment.LinearGeometry.ProjectPointOnPerpendicular(meters, 0.0001);
                 if (projection == null)
                 {
                     continue;
                 }
-                double dx = projection.Coordinates.X - footMeters.X;
-                double dy = projection.Coordinates.Y - footMeters.Y;
+                double dx = projection.Coordinates.X - meters.X;
+                double dy = projection.Coordinates.Y - meters.Y;
                 double distance = Math.Sqrt(dx * dx + dy * dy);
                 if (distance < nearest)
                 {
@@ -92,7 +108,7 @@ namespace BraviLia
                     found = alignment;
                 }
             }
-            PeltelinSigns.m_al = found;
+            return found;
         }
 
         /// <summary>
