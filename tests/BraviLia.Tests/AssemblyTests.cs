@@ -35,11 +35,13 @@ namespace BraviLia.Tests
 
             var listed = PeltelinSigns.Assemblies.Single(a => a.Name == "SGN-001");
             Assert.Equal("Panel and Post", listed.Structure);
+            Assert.True(listed.IsPanelAndPost && !listed.IsPanelOnly && !listed.IsPostOnly);
             Assert.Equal(2, listed.Panels.Count);
             Assert.Equal("SP-UCH", listed.Post.BlockName);
             Assert.Equal("Single Post", listed.Post.Mounting);
             var postOnly = PeltelinSigns.Assemblies.Single(a => a.Name == "SGN-002");
             Assert.Equal("Post Only", postOnly.Structure);
+            Assert.True(postOnly.IsPostOnly && !postOnly.IsPanelAndPost);
             Assert.Empty(postOnly.Panels);
         }
 
