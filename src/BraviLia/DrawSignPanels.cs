@@ -8,17 +8,24 @@ namespace BraviLia
     /// </summary>
     internal class DrawSignPanels : IPrimitiveCommandEvents
     {
+        protected virtual string CommandName => "Place Sign Panels";
+
+        protected virtual void Draw(ref Point3d Point, View View, MsdDrawingMode DrawMode)
+        {
+            PlacementGuide.DrawSignPanel(ref Point, View, DrawMode, ORDSignsApp.microstation);
+        }
+
         public void Start()
         {
             // The assembly cell is built once; PlacementGuide clones it for each redraw.
             PlacementGuide.AssemblyCell = new BuildSignCells().BuildAssemblyCell(PeltelinSigns.CurAssembly);
-            ORDSignsApp.microstation.ShowCommand("Place Sign Panels");
+            ORDSignsApp.microstation.ShowCommand(CommandName);
             ORDSignsApp.microstation.ShowPrompt("Enter data point to place the assembly");
         }
 
         public void DataPoint(ref Point3d Point, View View)
         {
-            PlacementGuide.DrawSignPanel(ref Point, View, MsdDrawingMode.Normal, ORDSignsApp.microstation);
+            Draw(ref Point, View, MsdDrawingMode.Normal);
             // One assembly is placed per command.
             PeltelinSigns.IsPlacementCmd = false;
             ORDSignsApp.microstation.CommandState.StartDefaultCommand();
@@ -26,7 +33,7 @@ namespace BraviLia
 
         public void Dynamics(ref Point3d Point, View View, MsdDrawingMode DrawMode)
         {
-            PlacementGuide.DrawSignPanel(ref Point, View, DrawMode, ORDSignsApp.microstation);
+            Draw(ref Point, View, DrawMode);
         }
 
         public void Reset()

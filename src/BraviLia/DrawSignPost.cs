@@ -7,16 +7,23 @@ namespace BraviLia
     /// </summary>
     internal class DrawSignPost : IPrimitiveCommandEvents
     {
+        protected virtual string CommandName => "Place Sign Post";
+
+        protected virtual void Draw(ref Point3d Point, View View, MsdDrawingMode DrawMode)
+        {
+            PlacementGuide.DrawSignPosts(ref Point, View, DrawMode, ORDSignsApp.microstation);
+        }
+
         public void Start()
         {
-            ORDSignsApp.microstation.ShowCommand("Place Sign Post");
+            ORDSignsApp.microstation.ShowCommand(CommandName);
             ORDSignsApp.microstation.ShowPrompt("Enter data point to place the post");
         }
 
         public void DataPoint(ref Point3d Point, View View)
         {
-            PlacementGuide.DrawSignPosts(ref Point, View, MsdDrawingMode.Normal, ORDSignsApp.microstation);
-            // DrawSignPosts clears the flag once the post is written; that ends the command.
+            Draw(ref Point, View, MsdDrawingMode.Normal);
+            // The placement clears the flag once the post is written; that ends the command.
             if (!PeltelinSigns.IsPlacementCmd)
             {
                 ORDSignsApp.microstation.CommandState.StartDefaultCommand();
@@ -25,7 +32,7 @@ namespace BraviLia
 
         public void Dynamics(ref Point3d Point, View View, MsdDrawingMode DrawMode)
         {
-            PlacementGuide.DrawSignPosts(ref Point, View, DrawMode, ORDSignsApp.microstation);
+            Draw(ref Point, View, DrawMode);
         }
 
         public void Reset()
