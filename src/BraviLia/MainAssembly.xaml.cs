@@ -50,6 +50,7 @@ namespace BraviLia
 				su.LoadFolderSettings();
 				su.AddDefaultsLoadedFlag();
 			}
+			su.LoadDefaultToolboxSettings(false);
 
 			try
             {

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using Bentley.DgnPlatformNET;
@@ -35,13 +36,27 @@ namespace BraviLia.Tests
                 Settings.Default.Reload();
                 Assert.Equal("7", Settings.Default.userZoomView);
 
-                // First start (MainAssembly ctor): folders loaded once, then flagged.
+                // A new user's first start (MainAssembly ctor): folders loaded once, then flagged;
+                // every session fills the toolbox settings that are still empty.
+                string settingsFolder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+                foreach (string saved in Directory.GetFiles(settingsFolder, "user.config", SearchOption.AllDirectories))
+                    if (saved.Contains(typeof(StartTests).Assembly.GetName().Name + "_"))
+                        File.Delete(saved);
+                Settings.Default.Reload();
                 var first = new SettingsUtility(false);
                 Assert.False(first.FolderSettingsWasLoaded());
                 first.LoadFolderSettings();
                 first.AddDefaultsLoadedFlag();
+                first.LoadDefaultToolboxSettings(false);
                 Assert.Equal(CheckCellFolderPaths.ExpectedPanelPath, Settings.Default.userPanelBlockFolder);
                 Assert.True(new SettingsUtility(false).FolderSettingsWasLoaded());
+                for (int session = 0; session < 2; session++, Settings.Default.Reload())
+                {
+                    Assert.Equal("A", Settings.Default.userAssemblyNamePrefix);
+                    Assert.Equal("Relative", Settings.Default.userRotation);
+                    Assert.Equal("Sign Connectors", Settings.Default.userConnectorLayer);
+                    Assert.Equal("0.00", Settings.Default.userStationPrecision);
+                }
 
                 // "Defaults" (btnDefaults_Click) puts the toolbox settings back.
                 Settings.Default.userJustification = "Left";

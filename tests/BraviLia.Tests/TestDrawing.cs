@@ -51,6 +51,8 @@ namespace BraviLia.Tests
                 ORDSignsApp.appSettings = new ApplicationSettings(appFolders.AppExecutable, ORDSignsApp.log);
                 PeltelinSigns.labelSettings = new LabelSettings();
             }
+            // MainAssembly ctor: the settings still empty take the shipped defaults.
+            new SettingsUtility(false).LoadDefaultToolboxSettings(false);
             PeltelinSigns.IsPlacementCmd = false;
             PeltelinSigns.m_al = null;
             PeltelinSigns.AlignmentSelection = new AlignmentSelection();
