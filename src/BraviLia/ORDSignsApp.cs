@@ -70,6 +70,8 @@ namespace BraviLia
                 System.Console.WriteLine("LOGGER EXCEPTOION DURING RUN: " + ex.Message);
             }
             Log("PELTELIN ORD SIGN SESSION STARTED");
+            // Set when the add-in runs, so key-ins work before the main form is loaded.
+            microstation = Bentley.MstnPlatformNET.InteropServices.Utilities.ComApp;
             // Removing before adding keeps a single SaveSettings handler if Run executes again.
             // Removing a handler that is not attached does nothing.
             Dralelin.Properties.Settings.Default.PropertyChanged -= new System.ComponentModel.PropertyChangedEventHandler(SaveSettings);
@@ -95,9 +97,6 @@ namespace BraviLia
         /// </summary>
         internal void LoadMain()
         {
-            // Set only here. Code that uses microstation, such as the tab-change handler, relies
-            // on LoadMain having run.
-            microstation = Bentley.MstnPlatformNET.InteropServices.Utilities.ComApp;
             peltelinSigns = new PeltelinSigns();
 
             // This allows the accessor to know about changed elements in the model

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using Bentley.MstnPlatformNET.InteropServices;
 using Bentley.StandIn;
 using Dralelin.Properties;
 using SignsCommon;
@@ -42,7 +41,6 @@ namespace BraviLia.Tests
                 Host.LoadAddIn(typeof(ORDSignsApp).Assembly.Location);
                 loaded = true;
                 // LoadMain, before new MainForm():
-                typeof(ORDSignsApp).GetProperty("microstation").SetValue(null, Utilities.ComApp);
                 ORDSignsApp.peltelinSigns = new PeltelinSigns();
                 var handler = typeof(ORDSignsApp).GetMethod("ElementChangedInModel", BindingFlags.NonPublic | BindingFlags.Static);
                 ORDSignsApp.App.ElementChangedEvent += (Bentley.MstnPlatformNET.AddIn.ElementChangedEventHandler)Delegate.CreateDelegate(typeof(Bentley.MstnPlatformNET.AddIn.ElementChangedEventHandler), handler);

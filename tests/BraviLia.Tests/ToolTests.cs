@@ -141,7 +141,7 @@ namespace BraviLia.Tests
         }
 
         [Fact]
-        public void UpdateStationKeyinRewritesAMovedPostsStationAndLabel()
+        public void UpdateStationKeyinRewritesTheStationAndLabelOfAPostWhoseAlignmentMoved()
         {
             TestDrawing.Open();
             var cl = Host.AddAlignment(Host.ActiveModel, "CL", AlignmentSegment.Line(new DPoint3d(0, 0, 0), new DPoint3d(100, 0, 0)));
@@ -150,7 +150,7 @@ namespace BraviLia.Tests
             Assert.StartsWith("0+30", Value(post, "SignPostIT", "Station"));
             Assert.StartsWith("STA. 0+30", StationLine(label));
 
-            post.Transform(DTransform3d.FromTranslation(new DVector3d(20, 0, 0)));
+            cl.Elements[0].Transform(DTransform3d.FromTranslation(new DVector3d(-20, 0, 0)));
             Host.RunKeyin("BRAVILIA UPDATE STATION");
 
             Assert.StartsWith("0+50", Value(post, "SignPostIT", "Station"));
