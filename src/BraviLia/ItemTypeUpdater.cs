@@ -330,15 +330,18 @@ namespace BraviLia
                 var custItem = host.GetCustomItem(this.LibraryName, "SignPanelIT");
                 if (null != custItem)
                 {
-                    // The old PayItem value seeds both the new number and description fields. It
-                    // falls back to empty when the panel has no PayItem.
+                    // The old PayItem value seeds both the new number and description fields. A
+                    // panel with no old PayItem keeps the pay item it was placed with.
                     var payProp = custItem.GetPropertyValue("PayItem");
                     string pay = String.Empty;
                     if (null != payProp)
                         pay = payProp.StringValue;
                     
-                    SetAttributeValue(custItem, "PayItemNumber",pay);
-                    SetAttributeValue(custItem, "PayItemDescription", pay);
+                    if (0 < pay.Length)
+                    {
+                        SetAttributeValue(custItem, "PayItemNumber",pay);
+                        SetAttributeValue(custItem, "PayItemDescription", pay);
+                    }
                     SetAttributeValue(custItem, "UnitOfMeasure", "EA");
                     SetAttributeValue(custItem, "DesignNotes");
                     SetAttributeValue(custItem, "ConstructionRemarks");
@@ -421,7 +424,8 @@ namespace BraviLia
 
         private void AttachNewAttributesToElements()
         {
-            var graphics = ORDSignsApp.GetActiveDgnModel().GetGraphicElements();
+            // Panels are cells nested in their assembly cell.
+            var graphics = ItemTypeUtility.GraphicElementsAndNestedCells();
             
             // Renames are made before any post element is visited, so the per-element priority
             // pass sees the renamed properties.
@@ -463,11 +467,9 @@ namespace BraviLia
             this.AppendNewAttributesToPostItemType();
             this.AppendNewAttributesToConnectorItemType();
             
-            // The post's old pay properties are removed here, yet UpdatePostPropertyNames runs
-            // afterwards and tries to rename them. If the removal succeeds, that rename finds
-            // nothing to change.
-            this.RemoveOldAttributesFromPostItemType();
+            // The post's old pay properties are renamed before what is left of them is removed.
             this.AttachNewAttributesToElements();
+            this.RemoveOldAttributesFromPostItemType();
         }
     }
 }

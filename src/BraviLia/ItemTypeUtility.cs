@@ -1,4 +1,8 @@
+using System.Collections.Generic;
+using System.Linq;
 using Bentley.DgnPlatformNET;
+using Bentley.DgnPlatformNET.DgnEC;
+using Bentley.DgnPlatformNET.Elements;
 
 namespace BraviLia
 {
@@ -30,26 +34,36 @@ namespace BraviLia
         }
 
         /// <summary>
-        /// A property cannot be renamed in place, so a property of the new name is added with the
-        /// old one's type and default, the old one is removed and the library is written. Nothing
-        /// changes when the new name is already taken.
+        /// A property cannot be renamed in place, so the property of the new name (added when
+        /// missing) takes the old one's type and default, each element's value moves to it, the old
+        /// one is removed and the library is written.
         /// </summary>
         public static bool TryChangePropertyName(ItemTypeLibrary library, ItemType itemType, CustomProperty property, string newName)
         {
-            if (itemType.GetPropertyByName(newName) != null)
-            {
-                return false;
-            }
-
-            CustomProperty newProperty = itemType.AddProperty(newName);
-            if (newProperty == null)
-            {
-                return false;
-            }
+            CustomProperty newProperty = itemType.GetPropertyByName(newName) ?? itemType.AddProperty(newName);
             newProperty.Type = property.Type;
             newProperty.DefaultValue = property.DefaultValue;
+            library.Write();
+            foreach (Element element in GraphicElementsAndNestedCells())
+            {
+                IDgnECInstance item = new CustomItemHost(element, false).GetCustomItem(library.Name, itemType.Name);
+                if (item != null)
+                {
+                    item.GetPropertyValue(newName).StringValue = item.GetPropertyValue(property.Name).StringValue;
+                    item.WriteChanges();
+                }
+            }
             itemType.RemoveProperty(property);
             return library.Write();
+        }
+
+        /// <summary>
+        /// The active model's graphic elements, each followed by the cells nested in it (the panels
+        /// of an assembly cell).
+        /// </summary>
+        public static IEnumerable<Element> GraphicElementsAndNestedCells()
+        {
+            return ORDSignsApp.GetActiveDgnModel().GetGraphicElements().SelectMany(element => element.GetChildren().Prepend(element));
         }
     }
 }

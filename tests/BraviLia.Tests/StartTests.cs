@@ -72,27 +72,47 @@ namespace BraviLia.Tests
             }
         }
 
+        /// <summary>Applies the older library's item type to the cell with the name/value pairs.</summary>
+        static ElementData Older(ElementData cell, string itemType, params string[] values)
+        {
+            var type = ItemTypeLibrary.FindByName("SignITL", ORDSignsApp.GetActiveDgnFile()).GetItemTypeByName(itemType);
+            var item = new CustomItemHost(Element.FromStandIn(cell), false).ApplyCustomItem(type);
+            for (int i = 0; i < values.Length; i += 2)
+                ((IECValueContainer)item).GetPropertyValue(values[i]).StringValue = values[i + 1];
+            item.WriteChanges();
+            return cell;
+        }
+
         [Fact]
         public void OpeningMakesTheLibraryOnceAndUpgradesAnOlderOne()
         {
             TestDrawing.Open();
             Host.NewDesignFile();
-            // An older library: pay item on the panel, PayName/PayItem on the post.
+            // An older library: AlignmentName on the assembly and post, PayItem on the panel,
+            // PayName/PayItem on the post.
             using (var library = ItemTypeLibrary.Create("SignITL", ORDSignsApp.GetActiveDgnFile()))
             {
-                var panel = library.AddItemType("SignPanelIT");
-                foreach (var name in new[] { "PanelName", "PayItem" })
-                    panel.AddProperty(name).Type = CustomProperty.TypeKind.String;
-                var post = library.AddItemType("SignPostIT");
-                foreach (var name in new[] { "AssemblyName", "PayName", "PayItem", "Station", "Alignment" })
-                    post.AddProperty(name).Type = CustomProperty.TypeKind.String;
+                foreach (var (type, names) in new[] {
+                    ("SignAssemblyIT", new[] { "Name", "AlignmentName" }),
+                    ("SignPanelIT", new[] { "PanelName", "PayItem" }),
+                    ("SignPostIT", new[] { "AssemblyName", "PayName", "PayItem", "Station", "AlignmentName" }) })
+                {
+                    var itemType = library.AddItemType(type);
+                    foreach (var name in names)
+                        itemType.AddProperty(name).Type = CustomProperty.TypeKind.String;
+                }
                 library.Write();
             }
-            var panelData = Host.ActiveModel.Add(new ElementData { Kind = ElementKind.Cell, Points = { new Bentley.GeometryNET.DPoint3d(0, 0, 0) } });
-            var panelElement = Element.FromStandIn(panelData);
-            var item = new CustomItemHost(panelElement, false).ApplyCustomItem(ItemTypeLibrary.FindByName("SignITL", ORDSignsApp.GetActiveDgnFile()).GetItemTypeByName("SignPanelIT"));
-            ((IECValueContainer)item).GetPropertyValue("PayItem").StringValue = "700-1-11";
-            item.WriteChanges();
+            // An assembly cell with two panels nested in it, its post, and a combined assembly.
+            var assemblyCell = new ElementData { Kind = ElementKind.Cell };
+            var panels = new[] { "700-5-21", "700-5-22" }.Select(pay =>
+                Older(assemblyCell.AddChild(new ElementData { Kind = ElementKind.Cell }), "SignPanelIT", "PayItem", pay)).ToArray();
+            Host.ActiveModel.Add(assemblyCell);
+            Older(assemblyCell, "SignAssemblyIT", "Name", "A-001", "AlignmentName", "CL-1");
+            var post = Older(Host.ActiveModel.Add(new ElementData { Kind = ElementKind.Cell }), "SignPostIT",
+                "AssemblyName", "A-001", "PayName", "700-1-11", "PayItem", "SINGLE POST", "AlignmentName", "CL-1");
+            var combined = Older(Host.ActiveModel.Add(new ElementData { Kind = ElementKind.Cell }), "SignAssemblyIT", "Name", "A-002", "AlignmentName", "CL-2");
+            Older(combined, "SignPostIT", "AssemblyName", "A-002", "PayName", "700-1-12", "PayItem", "MULTI POST", "AlignmentName", "CL-2");
 
             // The opening sequence of MainAssembly.
             SignsItemTypeLibrary.Create();
@@ -104,10 +124,23 @@ namespace BraviLia.Tests
             Assert.Equal(new[] { "SignAssemblyIT", "SignConnectorIT", "SignLabelIT", "SignPanelIT", "SignPostIT", "SignShapesIT" },
                 upgraded.ItemTypes.Select(t => t.Name).OrderBy(n => n));
             Assert.Single(Host.File.ItemTypeLibraries);
-            var postType = upgraded.GetItemTypeByName("SignPostIT");
-            Assert.Null(postType.GetPropertyByName("PayName"));
-            Assert.NotNull(postType.GetPropertyByName("PayItemNumber"));
-            Assert.Equal("700-1-11", new PanelItemType(Element.FromStandIn(panelData)).PayItemNumber);
+            foreach (var type in new[] { "SignAssemblyIT", "SignPostIT" })
+                Assert.Null(upgraded.GetItemTypeByName(type).GetPropertyByName("AlignmentName"));
+            Assert.Null(upgraded.GetItemTypeByName("SignPostIT").GetPropertyByName("PayName"));
+            Assert.Equal("CL-1", new AssemblyItemType(Element.FromStandIn(assemblyCell)).Alignment);
+            Assert.Equal("CL-2", new AssemblyItemType(Element.FromStandIn(combined)).Alignment);
+            foreach (var (cell, alignment, number, description) in new[] { (post, "CL-1", "700-1-11", "SINGLE POST"), (combined, "CL-2", "700-1-12", "MULTI POST") })
+            {
+                var postItem = new PostItemType(Element.FromStandIn(cell));
+                Assert.Equal((alignment, number, description), (postItem.Alignment, postItem.PayItemNumber, postItem.PayItemDescription));
+            }
+            Assert.Equal(new[] { "700-5-21", "700-5-22" }, panels.Select(p => new PanelItemType(Element.FromStandIn(p)).PayItemNumber));
+            Assert.Equal(new[] { "700-5-21", "700-5-22" }, panels.Select(p => new PanelItemType(Element.FromStandIn(p)).PayItemDescription));
+
+            // A panel placed since keeps its pay item at the next opening.
+            var placed = Older(assemblyCell.AddChild(new ElementData { Kind = ElementKind.Cell, Model = Host.ActiveModel }), "SignPanelIT", "PayItemNumber", "700-5-30");
+            new ItemTypeUpdater().UpdatePanelAndPostAttributes();
+            Assert.Equal("700-5-30", new PanelItemType(Element.FromStandIn(placed)).PayItemNumber);
         }
     }
 }
