@@ -15,8 +15,8 @@ namespace BraviLia
 
         public static bool SetCurrentAlignmentFromName(string name)
         {
-            // A name without ":" is first matched as a substring in the active geometric model.
-            // The first alignment whose name contains it wins.
+            // A name without ":" is first matched in the active geometric model by its whole
+            // name, so an empty name matches none.
             if (!name.Contains(":"))            // The Alignment we are looking for has a single part (no ":")
             {
                 GeometricModel geometricModel = ConsensusConnectionEdit.GetActive().GetActiveGeometricModel();
@@ -28,7 +28,7 @@ namespace BraviLia
                 }
                 foreach (Alignment alignment in geometricModel.Alignments)
                 {
-                    if (alignment.Name.Contains(name))       // check Alignment Names inside this one.
+                    if (alignment.Name == name)       // check Alignment Names inside this one.
                     {
                         PeltelinSigns.m_al = alignment;
                         return true;                        // Found one. Get out of this function. We're done.

@@ -590,7 +590,7 @@ namespace BraviLia
             foreach (Bentley.DgnPlatformNET.Elements.Element element in ORDSignsApp.GetActiveDgnModel().GetGraphicElements())
             {
                 LabelItemType labelItemType = new LabelItemType(element);
-                if (labelItemType.IsValid && labelItemType.Id == postId.ToString())
+                if (labelItemType.IsValid && labelItemType.IsPostLabel && labelItemType.Id == postId.ToString())
                 {
                     return element;
                 }

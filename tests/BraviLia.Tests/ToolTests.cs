@@ -40,7 +40,7 @@ namespace BraviLia.Tests
         {
             ORDSignsApp.microstation.CommandState.StartLocate(new DrawPostLabelLocate());
             Host.Pick(post.Id, x, y);
-            return Item("SignLabelIT", "Id", post.Id.ToString()).Single();
+            return Item("SignLabelIT", "Id", post.Id.ToString()).Last();
         }
 
         /// <summary>The elements of the model (default: active) with the item type whose property has the value.</summary>
@@ -146,15 +146,25 @@ namespace BraviLia.Tests
             TestDrawing.Open();
             var cl = Host.AddAlignment(Host.ActiveModel, "CL", AlignmentSegment.Line(new DPoint3d(0, 0, 0), new DPoint3d(100, 0, 0)));
             var (_, post) = Place("SGN-001", 30, 10, 30, -5, cl);
+            // A post-count label placed before the post label carries the post's id too.
+            ORDSignsApp.microstation.CommandState.StartLocate(new DrawPostCountLabelLocate());
+            Host.Pick(post.Id, 30, -25);
             var label = LabelPost(post, 30, -15);
             Assert.StartsWith("0+30", Value(post, "SignPostIT", "Station"));
             Assert.StartsWith("STA. 0+30", StationLine(label));
+            // A post whose association was removed.
+            var (_, unassociated) = Place("SGN-002", 60, 10, 60, -5, cl);
+            var unassociatedLabel = LabelPost(unassociated, 60, -15);
+            ORDSignsApp.microstation.CommandState.StartLocate(new RemoveAlignmentName());
+            Host.Pick(unassociated.Id, 60, -5);
 
             cl.Elements[0].Transform(DTransform3d.FromTranslation(new DVector3d(-20, 0, 0)));
             Host.RunKeyin("BRAVILIA UPDATE STATION");
 
             Assert.StartsWith("0+50", Value(post, "SignPostIT", "Station"));
             Assert.StartsWith("STA. 0+50", StationLine(label));
+            Assert.Equal("", Value(unassociated, "SignPostIT", "Station"));
+            Assert.Equal("STA. N/A", StationLine(unassociatedLabel));
         }
 
         [Fact]
