@@ -97,6 +97,12 @@ namespace BraviLia
         {
             this.result.AssemblyItemTypeCopy = ElementUtility.Copy(this.assemblyItemType, this.transform, this.result.GraphicGroupNumber);
             this.result.AssemblyItemTypeCopy.Name = this.result.NewAssemblyName;
+            // A "Panel and Post Combined" copy carries the post item too.
+            PostItemType combinedPostItemType = new PostItemType(this.result.AssemblyItemTypeCopy.Element);
+            if (combinedPostItemType.IsValid)
+            {
+                combinedPostItemType.AssemblyName = this.result.NewAssemblyName;
+            }
             this.result.CopiedElements.Add(this.result.AssemblyItemTypeCopy.Element);
         }
 

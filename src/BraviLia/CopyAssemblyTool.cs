@@ -198,6 +198,10 @@ namespace BraviLia
             CopyAssemblyToolTransformations.TransformElements(this, new CopyAssemblyTransformParameters(point, panels, posts));
             result.UpdateElementsAndDrawConnectorLines();
             result.CopiedPostItemTypes.ForEach(postItemType => ElementUtility.UpdatePostAndLabelStation(postItemType.Element));
+            if (SignsItemTypeLibrary.IsPostElement(result.AssemblyItemTypeCopy.Element))
+            {
+                ElementUtility.UpdatePostAndLabelStation(result.AssemblyItemTypeCopy.Element);
+            }
         }
 
         protected override bool OnDataButton(DgnButtonEvent ev)

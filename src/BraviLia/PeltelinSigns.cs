@@ -150,7 +150,8 @@ namespace BraviLia
                         assembly.Post.SignType = signPost.SignType;
                         assembly.Post.Option = signPost.Option;
                         assembly.Post.BlockName = signPost.BlockName;
-                        assembly.Combined = true;
+                        // Combined when the assembly cell carries the post item itself.
+                        assembly.Combined = SignsItemTypeLibrary.IsPostElement(assemblyElement);
                     }
                     #endregion
 
@@ -275,7 +276,6 @@ namespace BraviLia
                         // CreatedTime is set again for each panel, so the last panel's time
                         // decides the sort order when sorting by creation.
                         assembly.Name = panel.AssemblyName;
-                        assembly.Combined = false;
                         assembly.CreatedTime = time;
                     }
                 }
@@ -903,7 +903,8 @@ namespace BraviLia
                 {
                     assemblyItemType.Alignment = alignmentName;
                 }
-                else if (postItemType.IsValid)
+                // A "Panel and Post Combined" cell carries both items.
+                if (postItemType.IsValid)
                 {
                     postItemType.Alignment = alignmentName;
                     Bentley.GeometryNET.DPoint3d startPoint = UpdatePost.GetPostPointOrigin(element);

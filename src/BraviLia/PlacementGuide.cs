@@ -139,13 +139,6 @@ namespace BraviLia
 
                     AttachPanelWithItemType(backupCell);
 
-                    if (PeltelinSigns.CurAssembly.Combined)
-                    {
-                        var dpoint = new DPoint3d(Point.X, Point.Y, Point.Z);
-                        var sta = GetStation(PeltelinSigns.m_al, dpoint);
-                        SignsItemTypeLibrary.AttachPostItemType(backupCell, sta, AlignmentUtility.CurrentAlignmentName);
-                    }
-
                     // A new graphic group number is taken, but if a post already exists for this
                     // assembly its group is reused so the panel, post and connector select
                     // together.
@@ -161,6 +154,15 @@ namespace BraviLia
                             cell = post.AsCellElement();
                         }
                         aa = post.GraphicGroup;
+                    }
+
+                    // A combined assembly's post item is attached after the search for an
+                    // existing post, so the cell does not find itself.
+                    if (PeltelinSigns.CurAssembly.Combined)
+                    {
+                        var dpoint = new DPoint3d(Point.X, Point.Y, Point.Z);
+                        var sta = GetStation(PeltelinSigns.m_al, dpoint);
+                        SignsItemTypeLibrary.AttachPostItemType(backupCell, sta, AlignmentUtility.CurrentAlignmentName);
                     }
 
                     backupCell.GraphicGroup = aa;
@@ -231,13 +233,6 @@ namespace BraviLia
 
                     AttachPanelWithItemType(cell);
 
-                    if (PeltelinSigns.CurAssembly.Combined)
-                    {
-                        var dpoint = new DPoint3d(Point.X, Point.Y, Point.Z);
-                        var sta = GetStation(PeltelinSigns.m_al, dpoint);
-                        SignsItemTypeLibrary.AttachPostItemType(cell, sta, AlignmentUtility.CurrentAlignmentName);
-                    }
-
                     var aa = ORDSignsApp.microstation.UpdateGraphicGroupNumber();
 
                     var postCellElement = PeltelinSigns.FindPostFromAssemblyName(PeltelinSigns.CurAssembly.Name);
@@ -246,6 +241,13 @@ namespace BraviLia
                     {
                         var post = ORDSignsApp.microstation.ActiveModelReference.GetElementByID64(postCellElement.ElementId);
                         aa = post.GraphicGroup;
+                    }
+
+                    if (PeltelinSigns.CurAssembly.Combined)
+                    {
+                        var dpoint = new DPoint3d(Point.X, Point.Y, Point.Z);
+                        var sta = GetStation(PeltelinSigns.m_al, dpoint);
+                        SignsItemTypeLibrary.AttachPostItemType(cell, sta, AlignmentUtility.CurrentAlignmentName);
                     }
 
                     cell.GraphicGroup = aa;

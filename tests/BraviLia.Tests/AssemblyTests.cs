@@ -30,6 +30,9 @@ namespace BraviLia.Tests
             TestDrawing.NewAssembly("SGN-002", "W1-1");
             ORDSignsApp.microstation.CommandState.StartPrimitive(new DrawSignPost());
             Host.DataPoint(200, 100);
+            TestDrawing.NewAssembly("SGN-003", "W1-1").Structure = "Panel and Post Combined";
+            ORDSignsApp.microstation.CommandState.StartPrimitive(new DrawSignPanels());
+            Host.DataPoint(300, 100);
 
             PeltelinSigns.ImportFromDrawing();
 
@@ -43,6 +46,7 @@ namespace BraviLia.Tests
             Assert.Equal("Post Only", postOnly.Structure);
             Assert.True(postOnly.IsPostOnly && !postOnly.IsPanelAndPost);
             Assert.Empty(postOnly.Panels);
+            Assert.Equal("Panel and Post Combined", PeltelinSigns.Assemblies.Single(a => a.Name == "SGN-003").Structure);
         }
 
         [Fact]

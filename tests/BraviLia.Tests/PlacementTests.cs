@@ -70,17 +70,27 @@ namespace BraviLia.Tests
         }
 
         [Fact]
-        public void CombinedAssemblyCellAlsoCarriesThePost()
+        public void CombinedAssemblyCellAlsoCarriesThePostInItsOwnGroupWithNoConnector()
         {
             TestDrawing.Open();
+            var alignment = Host.AddAlignment(Host.ActiveModel, "CL-1", AlignmentSegment.Line(new DPoint3d(0, 0, 0), new DPoint3d(100, 0, 0)));
             TestDrawing.NewAssembly("C-1", "R1-1").Structure = "Panel and Post Combined";
-
             PlacePanelsAtPoint(50, 50);
+            TestDrawing.NewAssembly("C-2", "R1-1").Structure = "Panel and Post Combined";
+            PeltelinSigns.IsPlacementCmd = true;
+            ORDSignsApp.microstation.CommandState.StartLocate(new DSPAlignmentLocate());
+            Host.Pick(alignment.Elements[0].Id, 60, 0);
+            Host.DataPoint(60, 10);
 
-            var post = new PostItemType(NetElement.FromStandIn(AssemblyCell("C-1")));
+            var cells = new[] { AssemblyCell("C-1"), AssemblyCell("C-2") };
+            var post = new PostItemType(NetElement.FromStandIn(cells[0]));
             Assert.True(post.IsValid);
             Assert.Equal("C-1", post.AssemblyName);
             Assert.Equal("SP-UCH", post.BlockName);
+            Assert.StartsWith("0+60", new PostItemType(NetElement.FromStandIn(cells[1])).Station);
+            Assert.All(cells, c => Assert.NotEqual(0, c.GraphicGroup));
+            Assert.NotEqual(cells[0].GraphicGroup, cells[1].GraphicGroup);
+            Assert.Empty(Connectors());
         }
 
         [Fact]

@@ -35,6 +35,17 @@ namespace BraviLia.Tests
             return (Item("SignAssemblyIT", "Name", name).Single(), Item("SignPostIT", "AssemblyName", name).Single());
         }
 
+        /// <summary>Places a "Panel and Post Combined" R1-1 assembly at (x, y) along an alignment on y = 0.</summary>
+        static ElementData PlaceCombined(string name, double x, double y, AlignmentData alignment)
+        {
+            TestDrawing.NewAssembly(name, "R1-1").Structure = "Panel and Post Combined";
+            PeltelinSigns.IsPlacementCmd = true;
+            ORDSignsApp.microstation.CommandState.StartLocate(new DSPAlignmentLocate());
+            Host.Pick(alignment.Elements[0].Id, x, 0);
+            Host.DataPoint(x, y);
+            return Item("SignAssemblyIT", "Name", name).Single();
+        }
+
         /// <summary>Labels the post at (x, y) with the Labels tab's post label command.</summary>
         static ElementData LabelPost(ElementData post, double x, double y)
         {
@@ -196,6 +207,15 @@ namespace BraviLia.Tests
             Assert.Equal("CL2", Value(assembly, "SignAssemblyIT", "Alignment"));
             Assert.Equal("CL2", Value(post, "SignPostIT", "Alignment"));
             Assert.StartsWith("0+20", Value(post, "SignPostIT", "Station"));
+
+            // A combined cell carries both items.
+            var combined = PlaceCombined("SGN-002", 60, 10, cl);
+            ChangeAlignmentTool.InstallNewInstance();
+            Host.Pick(combined.Id, 60, 10);
+            Host.Pick(cl2.Elements[0].Id, 70, -50);
+            Assert.Equal("CL2", Value(combined, "SignAssemblyIT", "Alignment"));
+            Assert.Equal("CL2", Value(combined, "SignPostIT", "Alignment"));
+            Assert.StartsWith("0+50", Value(combined, "SignPostIT", "Station"));
         }
 
         [Fact]
@@ -220,6 +240,25 @@ namespace BraviLia.Tests
             var connector = Item("SignConnectorIT", "SourceItemId", copy.Id.ToString()).Single();
             Assert.Equal(copiedPost.Id.ToString(), Value(connector, "SignConnectorIT", "TargetItemId"));
             Assert.Equal(2, Item("SignConnectorIT").Length);
+        }
+
+        [Fact]
+        public void CopyingACombinedAssemblyMakesOneCellWithItsPostItem()
+        {
+            TestDrawing.Open();
+            var cl = Host.AddAlignment(Host.ActiveModel, "CL", AlignmentSegment.Line(new DPoint3d(0, 0, 0), new DPoint3d(100, 0, 0)));
+            var combined = PlaceCombined("SGN-001", 30, 10, cl);
+
+            CopyAssemblyTool.InstallNewInstance();
+            Host.Pick(combined.Id, 30, 10);
+            Host.Motion(50, 10);
+            Host.DataPoint(50, 10);
+
+            Assert.Equal(2, Item("SignAssemblyIT").Length);
+            var copy = Item("SignAssemblyIT", "Name", "SGN-002").Single();
+            Assert.Equal("SGN-002", Value(copy, "SignPostIT", "AssemblyName"));
+            Assert.StartsWith("0+50", Value(copy, "SignPostIT", "Station"));
+            Assert.Empty(Item("SignConnectorIT"));
         }
 
         [Fact]
