@@ -16,6 +16,9 @@ namespace BraviLia
 
         public void Start()
         {
+            // The post joins the group of, and connects to, the current assembly's own cell.
+            Bentley.DgnPlatformNET.Elements.Element assembly = ElementUtility.FindAssemblyByName(PeltelinSigns.CurAssembly.Name);
+            ORDSignsApp.Assembly2ConnectCell = assembly == null ? null : ORDSignsApp.microstation.ActiveModelReference.GetElementByID64((long)assembly.ElementId).AsCellElement();
             ORDSignsApp.microstation.ShowCommand(CommandName);
             ORDSignsApp.microstation.ShowPrompt("Enter data point to place the post");
         }

@@ -324,6 +324,9 @@ namespace BraviLia
                 copyObject.DisplayName = copyObject.Name;
 
                 PeltelinSigns.Mode = "Create";
+                // SetModeCreate clears the selection, whose handler sets "View"; Create is set
+                // again, as buttonNew_Click does.
+                PeltelinSigns.Mode = "Create";
 
                 SetAssemblyModeEdit();
 
@@ -1201,6 +1204,7 @@ namespace BraviLia
                 // The block name is taken from the definition only in create mode. Edit and view
                 // modes keep the cell already stored on the post.
                 PeltelinSigns.CurAssembly.Post.PayName = postDef.PayName;
+                PeltelinSigns.CurAssembly.Post.PayItem = postDef.PayItem;
                 this.tbPayItem.Text = postDef.PayItem;
                 this.cbPostCellName.Items.Clear();
                 // The current block comes first, followed by every known post cell not already

@@ -1310,6 +1310,7 @@ namespace BraviLia
                 string strName = string.Empty;
 
                 List<string> names = GetAssemblyNamesDrawing();
+                names.AddRange(ElementUtility.FindPostItemTypesFromActiveDgnModel().Select(postItemType => postItemType.AssemblyName));
                 int indexOfHyphen = oldName.LastIndexOf("-");
                 // A hyphen at Length-4 means exactly three characters follow it. For "SGN-004" the
                 // hyphen is at 3 and the length is 7, so the numeric suffix is dropped and the
@@ -1335,7 +1336,7 @@ namespace BraviLia
                     if (strName[strName.Length - 1] == '-')
                         strName = strName.Substring(0, strName.Length - 1);
                 }
-                // Names come only from assembly cells in the active model. With SGN-001 and
+                // Names come from assembly cells and posts in the active model. With SGN-001 and
                 // SGN-002 present, the result is SGN-003; with only SGN-002 present, it is
                 // SGN-001. PadLeft never truncates, so the number after 999 gives "-1000".
                 while (names.Contains(strName + "-" + intName.ToString().PadLeft(3, '0')))

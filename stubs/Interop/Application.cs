@@ -180,8 +180,8 @@ namespace Bentley.StandIn.Interop
             cellLibrary = new CellLibraryData { Path = CellLibraryName, Cells = CellLibraryReader.Read(CellLibraryName) };
         }
 
-        /// <summary>The attached library's cells (its cells are all graphic cells).</summary>
-        public CellInformationEnumerator GetCellInformationEnumerator(bool IncludePointCells, bool IncludeGraphicCells)
+        /// <summary>The attached library's graphic cells (first flag) and point cells (second flag).</summary>
+        public CellInformationEnumerator GetCellInformationEnumerator(bool IncludeGraphicCells, bool IncludePointCells)
         {
             var cells = CellLibrary?.Cells ?? new List<ElementData>();
             return new CellInformationEnumeratorClass(cells.Where(c => c.IsPointCell ? IncludePointCells : IncludeGraphicCells).Select(c => c.Name));

@@ -44,7 +44,7 @@ namespace Bentley.Interop.MicroStationDGN
         object CreateObjectInMicroStation(string ProgID);
 
         void AttachCellLibrary(string CellLibraryName, MsdConversionMode ConvertFromV7);
-        CellInformationEnumerator GetCellInformationEnumerator(bool IncludePointCells, bool IncludeGraphicCells);
+        CellInformationEnumerator GetCellInformationEnumerator(bool IncludeGraphicCells, bool IncludePointCells);
         int UpdateGraphicGroupNumber();
         void ShowPrompt(string Prompt);
         void ShowCommand(string Command);

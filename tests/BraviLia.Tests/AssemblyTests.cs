@@ -42,6 +42,8 @@ namespace BraviLia.Tests
             Assert.Equal(2, listed.Panels.Count);
             Assert.Equal("SP-UCH", listed.Post.BlockName);
             Assert.Equal("Single Post", listed.Post.Mounting);
+            var post = Host.ActiveModel.Elements.Single(e => e.FindItem("SignITL", "SignPostIT")?.Values["AssemblyName"] == "SGN-001");
+            Assert.Equal("SINGLE POST SIGN, F&I GROUND MOUNT, UP TO 12 SF", post.FindItem("SignITL", "SignPostIT").Values["PayItemDescription"]);
             var postOnly = PeltelinSigns.Assemblies.Single(a => a.Name == "SGN-002");
             Assert.Equal("Post Only", postOnly.Structure);
             Assert.True(postOnly.IsPostOnly && !postOnly.IsPanelAndPost);
@@ -80,11 +82,14 @@ namespace BraviLia.Tests
             TestDrawing.Open();
             TestDrawing.NewAssembly("SGN-001", "R1-1");
             Place(100, 100);
+            TestDrawing.NewAssembly("SGN-002").Structure = "Post Only";
+            ORDSignsApp.microstation.CommandState.StartPrimitive(new DrawSignPost());
+            Host.DataPoint(200, 100);
             Settings.Default.userAssemblyNamePrefix = "PRE";
 
-            Assert.Equal("SGN-002", PeltelinSigns.GetNextAssemblyName("SGN-004"));
-            Assert.Equal("SGN-002", PeltelinSigns.GetNextAssemblyName("SGN-"));
-            Assert.Equal("SGN-002", PeltelinSigns.GetNextAssemblyName("SGN-001"));
+            Assert.Equal("SGN-003", PeltelinSigns.GetNextAssemblyName("SGN-004"));
+            Assert.Equal("SGN-003", PeltelinSigns.GetNextAssemblyName("SGN-"));
+            Assert.Equal("SGN-003", PeltelinSigns.GetNextAssemblyName("SGN-001"));
             Assert.Equal("AB-12-001", PeltelinSigns.GetNextAssemblyName("AB-12"));
             Assert.Equal("PRE-001", PeltelinSigns.GetNextAssemblyName("-7"));
         }
@@ -108,6 +113,8 @@ namespace BraviLia.Tests
             Assert.Equal(new object[] { 0, 12, ">=", "<=", 0, 48, ">=", "<=" },
                 new object[] { uChannel.AreaMin, uChannel.AreaMax, uChannel.AreaMinType, uChannel.AreaMaxType, uChannel.WidthMin, uChannel.WidthMax, uChannel.WidthMinType, uChannel.WidthMaxType });
             Assert.Contains(postDefs, d => d.Mounting == "Multi Post" && d.AreaMin == 20 && d.AreaMinType == ">" && d.WidthMax == 120);
+            // The post cell list: the post library's cells named in SettingsDefault.xml.
+            Assert.Equal(new[] { "SP-UCH", "SP-STB", "SP-REL", "MP-2" }, CheckCellFolderPaths.PostCellNames);
         }
 
         [Fact]

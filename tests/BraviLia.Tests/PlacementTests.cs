@@ -160,6 +160,22 @@ namespace BraviLia.Tests
         }
 
         [Fact]
+        public void PostOfAReselectedAssemblyJoinsThatAssemblysCell()
+        {
+            TestDrawing.Open();
+            var first = TestDrawing.NewAssembly("A-1", "R1-1");
+            PlacePanelsAtPoint(0, 0);
+            TestDrawing.NewAssembly("A-2", "W1-1");
+            PlacePanelsAtPoint(50, 0);
+
+            PeltelinSigns.CurAssembly = first;
+            PlacePostAtPoint(0, -10);
+
+            Assert.Equal(AssemblyCell("A-1").GraphicGroup, PostOf("A-1").GraphicGroup);
+            Assert.Equal(AssemblyCell("A-1").Id.ToString(), new ConnectorItemType(NetElement.FromStandIn(Connectors().Single())).SourceItemId);
+        }
+
+        [Fact]
         public void PostAlongAnAlignmentCarriesStationAndAlignment()
         {
             TestDrawing.Open();

@@ -79,18 +79,14 @@ namespace BraviLia.Tests
                 assembly.Panels.Add(panel);
             }
             assembly.Structure = "Panel and Post";
-            assembly.Post = new SignPost
-            {
-                Installation = "Ground Mount",
-                Mounting = "Single Post",
-                State = "Proposed",
-                SignType = "Single Column",
-                Option = "U-Channel",
-                BlockName = "SP-UCH",
-                PayName = "700-1-11",
-                PayItem = "SINGLE POST SIGN, F&I GROUND MOUNT, UP TO 12 SF",
-            };
+            assembly.Post = new SignPost { Installation = "Ground Mount", Mounting = "Single Post", State = "Proposed", SignType = "Single Column", Option = "U-Channel" };
             PeltelinSigns.CurAssembly = assembly;
+            // cbOption_SelectionChanged in Create mode
+            var postDef = new PeltelinSignsXmlPosts(ORDSignsApp.appSettings.peltelinXmlDoc).GetPostDefs().Find(a => a.Installation == assembly.Post.Installation &&
+                a.Mounting == assembly.Post.Mounting && a.State == assembly.Post.State && a.SignType == assembly.Post.SignType && a.Option == assembly.Post.Option);
+            PeltelinSigns.CurAssembly.Post.BlockName = postDef.BlockName;
+            PeltelinSigns.CurAssembly.Post.PayName = postDef.PayName;
+            PeltelinSigns.CurAssembly.Post.PayItem = postDef.PayItem;
             return assembly;
         }
 
