@@ -358,15 +358,16 @@ namespace BraviLia
                     ORDSignsApp.Log(msg);
                     return;
                 }
-                ElementEnumerator children = panelCell.GetSubElements();
-
+                // The fields are marked where InsertFieldData writes them: texts directly in the
+                // cell and in its nested cells, in the same order.
                 int i = 0;
+                int nEntityType = 0;
 
-                children.Reset();
-                while (children.MoveNext())
+                panelCell.ResetElementEnumeration();
+                while (panelCell.MoveToNextElement(true, ref nEntityType))
                 {
 
-                    Element child = children.Current;
+                    Element child = panelCell.CopyCurrentElement();
 
                     if (child.IsGraphical && child.IsTextElement() && child.AsTextElement().DataEntryRegionsCount > 0)
                     {
@@ -405,40 +406,27 @@ namespace BraviLia
 
                 ModelReference mdlRef = ORDSignsApp.microstation.ActiveModelReference;
 
-                ElementEnumerator eEnum;
-
-                // The element with this id must be a cell. Fields are read from text inside its
-                // nested cells, one level down.
-                eEnum = mdlRef.GetElementByID(ref id).AsCellElement().GetSubElements();
+                // The element with this id must be a cell. Fields are read where InsertFieldData
+                // writes them: texts directly in the cell and in its nested cells, in that order.
+                CellElement cell = mdlRef.GetElementByID(ref id).AsCellElement();
 
                 int i = 0;
+                int nEntityType = 0;
 
-                eEnum.Reset();
-                while (eEnum.MoveNext())
+                cell.ResetElementEnumeration();
+                while (cell.MoveToNextElement(true, ref nEntityType))
                 {
 
-                    Element oElement;
-                    oElement = eEnum.Current;
-                    if (oElement.IsGraphical && oElement.IsCellElement())
+                    Element childElement = cell.CopyCurrentElement();
+                    if (childElement.IsGraphical && childElement.IsTextElement())
                     {
-                        ElementEnumerator childEnum = oElement.AsCellElement().GetSubElements();
-
-                        childEnum.Reset();
-                        while (childEnum.MoveNext())
+                        if (childElement.AsTextElement().DataEntryRegionsCount > 0)
                         {
-
-                            Element childElement = childEnum.Current;
-                            if (childElement.IsGraphical && childElement.IsTextElement())
-                            {
-                                if (childElement.AsTextElement().DataEntryRegionsCount > 0)
-                                {
-                                    // Only the first data entry region of each text element is
-                                    // read.
-                                    panel.Fields[i] = childElement.AsTextElement().get_DataEntryRegionText(1);
-                                    panel.FieldsUsed[i] = true;
-                                    i++;
-                                }
-                            }
+                            // Only the first data entry region of each text element is
+                            // read.
+                            panel.Fields[i] = childElement.AsTextElement().get_DataEntryRegionText(1);
+                            panel.FieldsUsed[i] = true;
+                            i++;
                         }
                     }
                 }

@@ -69,11 +69,15 @@ namespace BraviLia.Tests
 
             var speedLimit = new SignPanel { Application = "MUTCD", PanelClass = "Regulatory", PanelName = "R2-1" };
             var guide = new SignPanel { Application = "Guide", PanelClass = "Special Guide", PanelName = "GS-1" };
+            // A panel cell whose fields sit in a cell nested in it.
+            var nested = new SignPanel { Application = "MUTCD", PanelClass = "Test", PanelName = "N-1", BlockName = "N-1", BlockLibrary = "Nested.cel" };
             new FieldSetters().SetFields(speedLimit);
             new FieldSetters().SetFields(guide);
+            new FieldSetters().SetFields(nested);
 
             Assert.Equal(new[] { true, false, false, false, false, false }, speedLimit.FieldsUsed);
             Assert.Equal(new[] { true, true, false, false, false, false }, guide.FieldsUsed);
+            Assert.Equal(new[] { true, true, false, false, false, false }, nested.FieldsUsed);
         }
 
         [Fact]
@@ -172,9 +176,9 @@ namespace BraviLia.Tests
             Settings.Default.userHighlight = true;
             Settings.Default.userZoomUsed = true;
             Settings.Default.userZoomView = "2";
-            var assembly = TestDrawing.NewAssembly("SGN-001", "R1-1");
-            // A panel whose enter-data text sits in a cell nested in the panel cell, where
-            // SetFields(id, ref panel) reads it.
+            var assembly = TestDrawing.NewAssembly("SGN-001", "R2-1");
+            assembly.Panels[0].Fields[0] = "45";
+            // A panel whose enter-data text sits in a cell nested in the panel cell.
             var nested = new SignPanel { AssemblyName = "SGN-001", Application = "MUTCD", PanelClass = "Test", PanelName = "N-1", PanelSize = "24\"x24\"", State = "Existing", BlockName = "N-1", BlockLibrary = "Nested.cel", Location = "F01" };
             nested.Fields[1] = "EXIT";
             assembly.Panels.Add(nested);
@@ -206,7 +210,9 @@ namespace BraviLia.Tests
             ORDSignsApp.microstation.CadInputQueue.SendKeyin("view on " + Settings.Default.userZoomView);
             PeltelinSigns.ZoomAssemblyToView(PeltelinSigns.CurAssembly.Name);
 
-            Assert.Equal(new[] { "R1-1 F00 Proposed", "N-1 F01 Existing" }, assemblySelected.Panels.Select(p => $"{p.PanelName} {p.Location} {p.State}"));
+            Assert.Equal(new[] { "R2-1 F00 Proposed", "N-1 F01 Existing" }, assemblySelected.Panels.Select(p => $"{p.PanelName} {p.Location} {p.State}"));
+            Assert.Equal(new[] { "45", "", "", "", "", "" }, assemblySelected.Panels[0].Fields);
+            Assert.Equal(new[] { true, false, false, false, false, false }, assemblySelected.Panels[0].FieldsUsed);
             Assert.Equal(new[] { "___", "EXIT", "", "", "", "" }, assemblySelected.Panels[1].Fields);
             Assert.Equal(new[] { true, true, false, false, false, false }, assemblySelected.Panels[1].FieldsUsed);
             var cell = Host.ActiveModel.Elements.Single(e => e.Name == "SGN-001");
