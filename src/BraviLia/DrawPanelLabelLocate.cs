@@ -6,10 +6,13 @@ namespace BraviLia
 {
     /// <summary>
     /// Locate command that labels a picked panel, or the panel of a picked assembly under the
-    /// picked point, with the fields of the label setting: name, size and state.
+    /// picked point, with the chosen fields: name, size and state.
     /// </summary>
     internal class DrawPanelLabelLocate : ILocateCommandEvents
     {
+        /// <summary>The fields to show: the Labels tab hands on its check boxes.</summary>
+        internal SignLabelSetting Setting = SignLabel.Setting;
+
         public void Accept(Element Element, ref Point3d Point, View View)
         {
             try
@@ -19,7 +22,7 @@ namespace BraviLia
                 Element panel = isAssembly ? PanelAtPoint(Element.AsCellElement(), Point) : Element;
                 long panelId = panel == null ? id : panel.ID64;
 
-                SignLabelSetting setting = SignLabel.Setting;
+                SignLabelSetting setting = Setting;
                 PeltelinSigns.PanelLabelId = id;
                 PeltelinSigns.PanelLabelName = setting.PanelName ? PeltelinSigns.GetPanelNameFromItemTypes(panelId) : null;
                 PeltelinSigns.PanelLabelSize = setting.PanelSize ? PeltelinSigns.GetPanelSizeFromItemTypes(panelId) : null;

@@ -4,17 +4,20 @@ using Bentley.Interop.MicroStationDGN;
 namespace BraviLia
 {
     /// <summary>
-    /// Locate command that labels a picked post at the picked point with the fields of the label
-    /// setting: pay item, station and state.
+    /// Locate command that labels a picked post at the picked point with the chosen fields: pay
+    /// item, station and state.
     /// </summary>
     internal class DrawPostLabelLocate : ILocateCommandEvents
     {
+        /// <summary>The fields to show: the Labels tab hands on its check boxes.</summary>
+        internal SignLabelSetting Setting = SignLabel.Setting;
+
         public void Accept(Element Element, ref Point3d Point, View View)
         {
             try
             {
                 long id = Element.ID64;
-                SignLabelSetting setting = SignLabel.Setting;
+                SignLabelSetting setting = Setting;
                 PeltelinSigns.PostLabelId = id;
                 // An unchosen field is null, which leaves its line out of the label.
                 PeltelinSigns.PostLabelPayItem = setting.PostPayItem ? PeltelinSigns.GetPostPayItemFromItemTypes(id) : null;

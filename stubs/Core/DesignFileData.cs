@@ -310,6 +310,8 @@ namespace Bentley.StandIn
         public List<TextStyleData> TextStyles = new List<TextStyleData>();
         /// <summary>The text style new text takes (key-in "textstyle active").</summary>
         public string ActiveTextStyle = "";
+        /// <summary>The rotation of each view by number (View.Rotation); the host side sets it.</summary>
+        public Dictionary<int, DMatrix3d> ViewRotations = new Dictionary<int, DMatrix3d>();
         public List<ItemTypeLibraryData> ItemTypeLibraries = new List<ItemTypeLibraryData>();
         public int LastGraphicGroup;
         /// <summary>Master units to meters (1.0: master units are meters).</summary>

@@ -246,6 +246,8 @@ namespace Bentley.Interop.MicroStationDGN
 
     public interface View
     {
+        /// <summary>The view's turn in the model: graphics turned by it stay upright in the view.</summary>
+        Matrix3d Rotation { get; }
         void ZoomAboutPoint(Point3d ZoomPoint, double ZoomFactor);
         void Redraw();
     }

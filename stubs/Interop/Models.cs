@@ -169,6 +169,9 @@ namespace Bentley.StandIn.Interop
 
         internal ViewClass(int number) { Number = number; }
 
+        /// <summary>Host.File.ViewRotations holds what the host side sets; a view without one is unrotated.</summary>
+        public Matrix3d Rotation => Host.File.ViewRotations.TryGetValue(Number, out DMatrix3d rotation) ? rotation : DMatrix3d.Identity;
+
         public void ZoomAboutPoint(Point3d ZoomPoint, double ZoomFactor) =>
             Host.ViewActions.Add(string.Format(CultureInfo.InvariantCulture, "view {0} zoom about ({1}, {2}, {3}) factor {4}",
                 Number, ZoomPoint.X, ZoomPoint.Y, ZoomPoint.Z, ZoomFactor));

@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using Bentley.GeometryNET;
 using Bentley.StandIn;
 using Xunit;
 
@@ -45,25 +47,35 @@ namespace BraviLia.Tests
         public void PanelAndPostLabelsCarryTheChosenFieldsIdAndType()
         {
             PlaceAssemblyAndPost();
-            // The first label style chooses panel name and size, post pay item and station.
-            var setting = PeltelinSigns.labelSettings.SignLabelSettings[0];
-            Assert.True(setting.PanelName && setting.PanelSize && !setting.PanelState && !setting.Shapes);
 
+            // The check boxes of the Labels tab, as btnPanel_Click hands them on: state only.
+            var panelLabel = Label(new DrawPanelLabelLocate { Setting = new SignLabelSetting { PanelState = true } }, assembly.Children[0], 100, 100);
             // A pick on the panel locates its assembly: the label's Id is the assembly's.
-            var panelLabel = Label(new DrawPanelLabelLocate(), assembly.Children[0], 100, 100);
-            var panelDef = PeltelinSigns.CurAssembly.Panels[0];
-            Assert.Equal(new[] { panelDef.PanelName, panelDef.PanelSize }, panelLabel.TextLines);
+            Assert.Equal(new[] { PeltelinSigns.CurAssembly.Panels[0].State }, panelLabel.TextLines);
             Assert.Equal(assembly.Id.ToString(), LabelItem(panelLabel).Values["Id"]);
             Assert.Equal("PANEL", LabelItem(panelLabel).Values["Type"]);
             Assert.Equal("False", LabelItem(panelLabel).Values["HasShape"]);
             Assert.Equal(Dralelin.Properties.Settings.Default.userLabelTextStyle, panelLabel.TextStyle);
             Assert.Equal(Dralelin.Properties.Settings.Default.userLabelPanelLayer, panelLabel.Level);
 
-            var postLabel = Label(new DrawPostLabelLocate(), post, 100, 90);
-            Assert.Equal(new[] { "700-1-11", "STA. N/A" }, postLabel.TextLines);
+            var postLabel = Label(new DrawPostLabelLocate { Setting = new SignLabelSetting { PostPayItem = true } }, post, 100, 90);
+            Assert.Equal(new[] { "700-1-11" }, postLabel.TextLines);
             Assert.Equal(post.Id.ToString(), LabelItem(postLabel).Values["Id"]);
             Assert.Equal("POST", LabelItem(postLabel).Values["Type"]);
             Assert.Empty(Shapes());
+        }
+
+        [Fact]
+        public void ALabelIsTurnedByTheRotationOfItsView()
+        {
+            PlaceAssemblyAndPost();
+            Host.File.ViewRotations[1] = DMatrix3d.Rotation(new DVector3d(0, 0, 1), Math.PI / 6);
+
+            var label = Label(new DrawPostLabelLocate(), post, 100, 90);
+
+            var xAxis = label.Rotation.Multiply(new DVector3d(1, 0, 0));
+            Assert.Equal(Math.Cos(Math.PI / 6), xAxis.X, 6);
+            Assert.Equal(Math.Sin(Math.PI / 6), xAxis.Y, 6);
         }
 
         [Fact]

@@ -119,7 +119,10 @@ namespace APP.PeltelinSigns.Forms
                 ORDSignsApp.microstation.CadInputQueue.SendKeyin("textstyle active \"" +
                                                                 Dralelin.Properties.Settings.Default.userLabelTextStyle +
                                                                 "\"");
-                ORDSignsApp.microstation.CommandState.StartLocate(new DrawPostLabelLocate());
+                ORDSignsApp.microstation.CommandState.StartLocate(new DrawPostLabelLocate { Setting = new SignLabelSetting
+                {
+                    PostPayItem = chkPostPayItem.IsChecked != false, PostStation = chkPostStation.IsChecked != false, PostState = chkPostState.IsChecked != false
+                } });
 
             }
             catch (Exception ex)
@@ -153,7 +156,10 @@ namespace APP.PeltelinSigns.Forms
                 ORDSignsApp.microstation.CadInputQueue.SendKeyin("textstyle active \"" +
                                                                  Dralelin.Properties.Settings.Default.userLabelTextStyle +
                                                                  "\"");
-                ORDSignsApp.microstation.CommandState.StartLocate(new DrawPanelLabelLocate());
+                ORDSignsApp.microstation.CommandState.StartLocate(new DrawPanelLabelLocate { Setting = new SignLabelSetting
+                {
+                    PanelName = chkPanelName.IsChecked != false, PanelSize = chkPanelSize.IsChecked != false, PanelState = chkPanelState.IsChecked != false
+                } });
             }
             catch (Exception ex)
             {
