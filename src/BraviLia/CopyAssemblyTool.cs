@@ -164,10 +164,8 @@ namespace BraviLia
                 AddToGroup(dynamicElement, Data.PanelElements, Data.PostElements, Data.OtherElements);
             }
 
-            List<Element> all = new List<Element>();
-            all.AddRange(Data.PanelElements);
-            all.AddRange(Data.PostElements);
-            Data.OriginStartPoint = ElementUtility.FindCenterOfElements(all);
+            // The copy turns about the picked point, which follows the cursor.
+            Data.OriginStartPoint = startPoint;
             Data.PanelCenterStartPoint = ElementUtility.FindCenterOfElements(Data.PanelElements);
             Data.PostCenterStartPoint = ElementUtility.FindCenterOfElements(Data.PostElements);
             Data.OriginStartPointToAlignmentAngle = GetAngleFromPointToAlignment(Data.OriginStartPoint);

@@ -48,11 +48,8 @@ namespace BraviLia
         /// </summary>
         private void TranslateByRotatedCentersAroundOrigin(CopyAssemblyTransformParameters tmParams)
         {
-            List<Element> all = new List<Element>();
-            all.AddRange(tmParams.TransformedPanelElements);
-            all.AddRange(tmParams.TransformedPostElements);
-
-            DPoint3d origin = ElementUtility.FindCenterOfElements(all);
+            // The picked point, now at the cursor, so the copy turns about where it is placed.
+            DPoint3d origin = tmParams.EventPoint;
             // Difference between the angle stored for the start point and the angle at the current
             // origin; this is how far the group must turn to match the alignment here.
             Angle originToAlignmentAngleOffset = data.OriginStartPointToAlignmentAngle - tool.GetAngleFromPointToAlignment(origin);

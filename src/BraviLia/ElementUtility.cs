@@ -54,9 +54,9 @@ namespace BraviLia
         }
 
         /// <summary>
-        /// The middle of the range spanned by the elements' origins, in the elements' own units;
-        /// zero for an empty list. The elements may be unwritten clones, so only their own data is
-        /// read.
+        /// The middle of the range spanned by the elements themselves (not their origins: a label
+        /// shape cell's origin is at zero), in UOR; zero for an empty list. The elements may be
+        /// unwritten clones, so only their own data is read.
         /// </summary>
         public static Bentley.GeometryNET.DPoint3d FindCenterOfElements(List<Element> elements)
         {
@@ -64,9 +64,9 @@ namespace BraviLia
             Bentley.GeometryNET.DPoint3d high = low;
             for (int i = 0; i < elements.Count; i++)
             {
-                (elements[i] as DisplayableElement).GetSnapOrigin(out Bentley.GeometryNET.DPoint3d origin);
-                low = i == 0 ? origin : new Bentley.GeometryNET.DPoint3d(Math.Min(low.X, origin.X), Math.Min(low.Y, origin.Y), Math.Min(low.Z, origin.Z));
-                high = i == 0 ? origin : new Bentley.GeometryNET.DPoint3d(Math.Max(high.X, origin.X), Math.Max(high.Y, origin.Y), Math.Max(high.Z, origin.Z));
+                (elements[i] as DisplayableElement).CalcElementRange(out Bentley.GeometryNET.DRange3d range);
+                low = i == 0 ? range.Low : new Bentley.GeometryNET.DPoint3d(Math.Min(low.X, range.Low.X), Math.Min(low.Y, range.Low.Y), Math.Min(low.Z, range.Low.Z));
+                high = i == 0 ? range.High : new Bentley.GeometryNET.DPoint3d(Math.Max(high.X, range.High.X), Math.Max(high.Y, range.High.Y), Math.Max(high.Z, range.High.Z));
             }
             return new Bentley.GeometryNET.DPoint3d((low.X + high.X) / 2, (low.Y + high.Y) / 2, (low.Z + high.Z) / 2);
         }

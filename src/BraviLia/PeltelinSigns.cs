@@ -546,8 +546,8 @@ namespace BraviLia
 
         #region delete and get lists id's for assembl, panel and post
         /// <summary>
-        /// A label matches when its Id text contains the digits of eId anywhere, not only when it
-        /// equals them. Every matching label is deleted. The returned list is never filled.
+        /// A label matches when its whole Id text is eId. Every matching label is deleted, and the
+        /// element ids of the deleted labels are returned.
         /// </summary>
         internal static List<long> DeleteLabelIdsFromDrawing(long eId)
         {
@@ -555,8 +555,9 @@ namespace BraviLia
             foreach (Bentley.DgnPlatformNET.Elements.Element element in ORDSignsApp.GetActiveDgnModel().GetGraphicElements())
             {
                 LabelItemType labelItemType = new LabelItemType(element);
-                if (labelItemType.IsValid && labelItemType.Id.Trim().Contains(eId.ToString()))
+                if (labelItemType.IsValid && labelItemType.Id.Trim() == eId.ToString())
                 {
+                    labelIds.Add((long)element.ElementId);
                     element.DeleteFromModel();
                 }
             }

@@ -191,6 +191,13 @@ namespace Bentley.DgnPlatformNET.Elements
         {
             origin = Uor.ToUor(Model, StandInData.Origin);
         }
+
+        /// <summary>The range of the element and its children in UOR.</summary>
+        public void CalcElementRange(out DRange3d range)
+        {
+            DRange3d master = StandInData.Range;
+            range = new DRange3d { Low = Uor.ToUor(Model, master.Low), High = Uor.ToUor(Model, master.High) };
+        }
     }
 
     public class CellHeaderElement : DisplayableElement

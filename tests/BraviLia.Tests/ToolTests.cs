@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -243,6 +244,45 @@ namespace BraviLia.Tests
         }
 
         [Fact]
+        public void CopyAcrossTheRoadLandsAtTheCursorTurnedToTheRoad()
+        {
+            TestDrawing.Open();
+            var cl = Host.AddAlignment(Host.ActiveModel, "CL", AlignmentSegment.Line(new DPoint3d(0, 0, 0), new DPoint3d(400, 0, 0)));
+            TestDrawing.NewAssembly("SGN-001", "R1-1");
+            foreach (var (command, y) in new[] { (new DSPAlignmentLocate(), 12.0), (new DrawPostAlignmentLocate(), 6.0) })
+            {
+                PeltelinSigns.IsPlacementCmd = true;
+                ORDSignsApp.microstation.CommandState.StartLocate(command);
+                Host.Pick(cl.Elements[0].Id, 60, 0);
+                Host.DataPoint(60, y);
+            }
+            var post = Item("SignPostIT").Single();
+            // A post label with its shape, whose cell origin is at (0, 0).
+            var setting = PeltelinSigns.labelSettings.SignLabelSettings[0];
+            setting.Shapes = true;
+            try
+            {
+                LabelPost(post, 60, 2);
+            }
+            finally
+            {
+                setting.Shapes = false;
+            }
+
+            CopyAssemblyTool.InstallNewInstance();
+            Host.Pick(post.Id, 60, 6);
+            Host.Motion(300, -6);
+            Host.DataPoint(300, -6);
+
+            // The picked post at the cursor, the assembly beyond it, facing away from the road.
+            var copy = Item("SignAssemblyIT", "Name", "SGN-002").Single();
+            var copiedPost = Item("SignPostIT", "AssemblyName", "SGN-002").Single();
+            Assert.Equal((300.0, -6.0), (Math.Round(copiedPost.Origin.X, 6), Math.Round(copiedPost.Origin.Y, 6)));
+            Assert.Equal((300.0, -12.0), (Math.Round(copy.Origin.X, 6), Math.Round(copy.Origin.Y, 6)));
+            Assert.Equal(-1, copy.Rotation.Multiply(new DVector3d(1, 0, 0)).Y, 6);
+        }
+
+        [Fact]
         public void CopyingACombinedAssemblyMakesOneCellWithItsPostItem()
         {
             TestDrawing.Open();
@@ -300,24 +340,34 @@ namespace BraviLia.Tests
         {
             TestDrawing.Open();
             var (_, post) = Place("SGN-001", 0, 0, 0, -10);
+            var (_, livePost) = Place("SGN-002", 50, 0, 50, -10);
             var label = LabelPost(post, 0, -20);
+            var liveLabel = LabelPost(livePost, 50, -20);
             using (new SuspendElementEventHandler())
             {
                 Host.ActiveModel.Delete(post);
             }
+            // A label of no element, whose Id the live label's Id contains.
+            var orphan = LabelPost(livePost, 60, -20);
+            new LabelItemType(Element.FromStandIn(orphan)).Id = livePost.Id.ToString().Substring(0, 3);
             Assert.True(label.InModel);
 
             // WindowCleanUp.btnCleanUp_Click (WPF), as it does it:
+            int count = 0;
             foreach (long id in PeltelinSigns.GetLabelIdsFromDrawing().Distinct())
             {
                 if (ElementUtility.FindElementById(id) == null)
                 {
-                    PeltelinSigns.DeleteLabelIdsFromDrawing(id);
+                    count += PeltelinSigns.DeleteLabelIdsFromDrawing(id).Count;
                 }
             }
 
             Assert.False(label.InModel);
+            Assert.False(orphan.InModel);
+            Assert.True(liveLabel.InModel);
+            Assert.Equal(2, count);
         }
+
         /// <summary>ToolboxSettings.ValidateCellsAvailable's steps (a private method of the WPF tab,
         /// past its message boxes), as it does them: each catalog panel and post looked up in its
         /// library, Cells.txt written with the counts.</summary>

@@ -28,8 +28,7 @@ namespace APP.PeltelinSigns.Forms
                 {
                     if (BraviLia.ElementUtility.FindElementById(id) == null)
                     {
-                        BraviLia.PeltelinSigns.DeleteLabelIdsFromDrawing(id);
-                        count++;
+                        count += BraviLia.PeltelinSigns.DeleteLabelIdsFromDrawing(id).Count;
                     }
                 }
                 tbResult.Text = string.Format("{0} label(s) removed.", count);
