@@ -28,7 +28,7 @@ namespace BraviLia
                 }
                 foreach (Alignment alignment in geometricModel.Alignments)
                 {
-                    if (alignment.Name == name)       // check Alignment Names inside this one.
+                    if (alignment.Name == name)       // check each Alignment Name in the model.
                     {
                         PeltelinSigns.m_al = alignment;
                         return true;                        // Found one. Get out of this function. We're done.
