@@ -145,7 +145,8 @@ namespace BraviLia
         {
 
             MemoryStream ms = new MemoryStream();
-            img.Save(ms, ImageFormat.Bmp);
+            using (img)
+                img.Save(ms, ImageFormat.Bmp);
 
             BitmapImage imgsource = new BitmapImage();
             imgsource.BeginInit();

@@ -23,6 +23,8 @@ namespace BraviLia
                 PlacementGuide.DrawConnectorLine(assemblyCellElement, postCellElement, assemblyName, true,
                     assemblyCellElement.GraphicGroup);
             }
+            // The locate goes on with the same assembly, so the next post picked is accepted too.
+            datapointcount = 1;
         }
 
         public void LocateFailed()

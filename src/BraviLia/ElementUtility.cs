@@ -491,8 +491,7 @@ namespace BraviLia
                 {
                     continue;
                 }
-                // A model that is not an attachment compares against an empty logical name.
-                string sLogicalName = model.IsDgnAttachment ? model.AsDgnAttachment().LogicalName : string.Empty;
+                string sLogicalName = attachment.LogicalName;
                 if (logicalName != sLogicalName)
                 {
                     continue;
@@ -503,7 +502,7 @@ namespace BraviLia
                 // The found element is moved by the reference-to-master offset so that its
                 // coordinates match the active model.
                 TransformInfo transformInfo = GetDgnTransformInfo(model);
-                element.ApplyTransform(transformInfo);
+                element?.ApplyTransform(transformInfo);
                 return element;
             }
             return null;
@@ -813,7 +812,7 @@ namespace BraviLia
 
         private static Element FindAssemblyElementFromItemType(PostItemType postlItemType, List<ConnectorItemType> connectorItemTypes)
         {            
-            return FindElementById(Convert.ToInt64(FindConnectorItemTypeForPost(postlItemType, connectorItemTypes).SourceItemId));
+            return FindElementById(Convert.ToInt64(FindConnectorItemTypeForPost(postlItemType, connectorItemTypes)?.SourceItemId));
         }
 
         /// <summary>
@@ -833,7 +832,7 @@ namespace BraviLia
             }
             if (SignsItemTypeLibrary.IsPostElement(labelTarget))
             {
-                return FindElementById(Convert.ToInt64(FindConnectorItemTypeForPost(new PostItemType(labelTarget), connectorItemTypes).SourceItemId));
+                return FindElementById(Convert.ToInt64(FindConnectorItemTypeForPost(new PostItemType(labelTarget), connectorItemTypes)?.SourceItemId));
             }
             return null;
         }
@@ -1149,7 +1148,8 @@ namespace BraviLia
                     DrawConnectorLine(newAssemblyItemType, newPostItemType, graphicGroup);
                 }
                 ConnectorItemType connectorItemType = FindConnectorItemTypeForPost(postItemType, allConnectorItemTypes);
-                connectorItemTypes.Add(connectorItemType);
+                if (connectorItemType != null)
+                    connectorItemTypes.Add(connectorItemType);
                 LabelItemType labelItemType2 = FindLabelItemTypeForPostItemType(postItemType, labelItemTypes);
                 if (labelItemType2 != null)
                 {

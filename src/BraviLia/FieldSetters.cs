@@ -70,7 +70,7 @@ namespace BraviLia
                         return false;
                     }
                 }
-
+                return true;
             }
             catch (Exception ex)
             {
@@ -277,6 +277,7 @@ namespace BraviLia
             catch (Exception oErr)
             {
                 ORDSignsApp.LogEx(oErr);
+                oCell.Redraw(MsdDrawingMode.msdDrawingModeNormal);
             }
 
             return oCell;

@@ -213,10 +213,10 @@ namespace BraviLia
                 AddAttributeToItemType(item, "SourceItemId", 1);
                 AddAttributeToItemType(item, "TargetItemId", 0);
 
-                // Unlike the other steps, this one is not guarded. If the connector type has no
-                // AssemblyName property, a null reference is thrown before lib.Write, and the
-                // connector additions are never saved.
-                item.GetPropertyByName("AssemblyName").Priority = 2;
+                this.OnProperty(item, "AssemblyName", (prop) =>
+                {
+                    prop.Priority = 2;
+                });
 
                 lib.Write();
             }

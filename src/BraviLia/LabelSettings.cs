@@ -100,14 +100,15 @@ namespace BraviLia
                     labelSetting.PanelState = xPanel.Element("State").Value.ToLower() == "true";
                     labelSetting.PanelLayer = xPanel.Element("Layer").Value;
                     // A missing or non-numeric Spacing throws, which stops loading at this entry.
-                    labelSetting.PanelSpacing = double.Parse(xPanel.Element("Spacing").Value);
+                    // SaveSetting writes it in the invariant culture.
+                    labelSetting.PanelSpacing = double.Parse(xPanel.Element("Spacing").Value, System.Globalization.CultureInfo.InvariantCulture);
 
                     XElement xPost = labelSetElement.Element("Post");
                     labelSetting.PostPayItem = xPost.Element("PayItem").Value.ToLower() == "true";
                     labelSetting.PostStation = xPost.Element("Station").Value.ToLower() == "true";
                     labelSetting.PostState = xPost.Element("State").Value.ToLower() == "true";
                     labelSetting.PostLayer = xPost.Element("Layer").Value;
-                    labelSetting.PostSpacing = double.Parse(xPost.Element("Spacing").Value);
+                    labelSetting.PostSpacing = double.Parse(xPost.Element("Spacing").Value, System.Globalization.CultureInfo.InvariantCulture);
 
                     signLabelSettings.Add(labelSetting);
                 }

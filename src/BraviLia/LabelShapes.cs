@@ -86,9 +86,13 @@ namespace BraviLia
 				else if (LabelPosition == TextPosition.Center)
 				{
 					// For centered text the X value is moved back by half the range width, then
-					// forward by half the text width.
+					// back by half the text width.
 					point.X = point.X - 0.5 * (element.Range.High.X - element.Range.Low.X);
-					point.X = point.X + 0.5 * textlengthxwidth;
+					point.X = point.X - 0.5 * textlengthxwidth;
+				}
+				else
+				{
+					point.X = point.X - textlengthxwidth;
 				}
 				// The top edge sits an eighth of the text height below the range top.
 				point.Y = point.Y - 0.125 * textheight;
@@ -123,11 +127,11 @@ namespace BraviLia
 			elements.Add((Element)ORDSignsApp.microstation.CreateLineElement2(element, point2, point3));
             
             //-Determines the direction of the radius on the sides of the sign label.
-			factor = 1;
+			factor = -1;
             
         
-            // Left-justified labels flip the bulge direction. Otherwise the arcs would curve
-            // inward.
+            // point0 is left of point1 whatever the justification, so every label, left-justified
+            // ones too, takes the direction that bulges the arcs outward.
             if (LabelPosition == TextPosition.Left)
 			{
 				factor = -1;

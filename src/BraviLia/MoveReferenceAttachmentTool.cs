@@ -161,12 +161,13 @@ namespace BraviLia
         }
 
         /// <summary>
-        /// Reports whether an element with the same ID exists in the active model; the interop
-        /// lookup throws when the ID is not found, and the catch turns that into false.
+        /// Reports whether the element is not reached through an attachment and its ID exists in
+        /// the active model; the interop lookup throws when the ID is not found, and the catch
+        /// turns that into false.
         /// </summary>
         private static bool IsElementInActiveDgnModel(Element element)
         {
-            bool exists = true;
+            bool exists = !element.DgnModelRef.IsDgnAttachment;
             try
             {
                 ORDSignsApp.microstation.ActiveModelReference.GetElementByID64((long)element.ElementId);

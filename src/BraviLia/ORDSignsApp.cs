@@ -99,7 +99,9 @@ namespace BraviLia
         {
             peltelinSigns = new PeltelinSigns();
 
-            // This allows the accessor to know about changed elements in the model
+            // This allows the accessor to know about changed elements in the model; removing first
+            // keeps a single handler when the main form is loaded again.
+            ORDSignsApp.App.ElementChangedEvent -= new ElementChangedEventHandler(ElementChangedInModel);
             ORDSignsApp.App.ElementChangedEvent += new ElementChangedEventHandler(ElementChangedInModel);
 
             ApplicationFolders appFolders = new ApplicationFolders();

@@ -917,7 +917,7 @@ namespace BraviLia
                 }
                 else if (labelItemType.IsValid && labelItemType.IsPostLabel)
                 {
-                    postStation = string.Format("STA. {0}", string.IsNullOrEmpty(postStation) ? "N/A" : postStation);
+                    string labelStation = string.Format("STA. {0}", string.IsNullOrEmpty(postStation) ? "N/A" : postStation);
                     ustation.TextNodeElement labelText = ORDSignsApp.microstation.ActiveModelReference.GetElementByID64((long)element.ElementId).AsTextNodeElement();
                     // Text lines are numbered from 1. Only the first line that contains "STA." or
                     // "N/A" is replaced; the other lines of the label are left as they are.
@@ -925,7 +925,7 @@ namespace BraviLia
                     {
                         if (labelText.get_TextLine(i).Contains("STA.") || labelText.get_TextLine(i).Contains("N/A"))
                         {
-                            labelText.set_TextLine(i, postStation);
+                            labelText.set_TextLine(i, labelStation);
                             labelText.Redraw(Bentley.Interop.MicroStationDGN.MsdDrawingMode.Normal);
                             labelText.Rewrite();
                             break;
@@ -973,7 +973,7 @@ namespace BraviLia
                 Bentley.DgnPlatformNET.Elements.Element targetElement = ElementUtility.FindElementByInstanceId(connectorItemType.TargetItemId);
                 if (targetElement == null)
                 {
-                    return null;
+                    continue;
                 }
                 if (postElement.ElementId == targetElement.ElementId)
                 {

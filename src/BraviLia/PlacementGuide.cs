@@ -69,7 +69,6 @@ namespace BraviLia
                 if (oMSApp.ActiveModelReference.Is3D)
                 {
                     element.Transform(oMSApp.Transform3dFromMatrix3dAndFixedPoint3d(oMSApp.Matrix3dFromVectorAndRotationAngle(oMSApp.Point3dFromXYZ(1, 0.0, 0.0), Math.PI / 2), oMSApp.Point3dZero()));
-                    element.Redraw(DrawMode);
                 }
 
                 // Annotation scaling is switched on so that PropagateAnnotationScale below
@@ -126,6 +125,7 @@ namespace BraviLia
                 if (oMSApp.ActiveModelReference.Is3D)
                 {
                     element.Transform(SnapTransfomr);
+                    element.Redraw(DrawMode);
                 }
                 backupCell.Redraw(DrawMode);
                 oMSApp.ActiveModelReference.PropagateAnnotationScale();
@@ -501,8 +501,10 @@ namespace BraviLia
                     var layerName = ORDSignsApp.appSettings.GetStateLayer(signPost.State);
                     cell.Level = ORDSignsApp.microstation.ActiveDesignFile.Levels.Find(layerName);
                 }
-                catch
-                { }
+                catch (Exception ex)
+                {
+                    ORDSignsApp.LogEx(ex);
+                }
                 cell.Transform(oMSApp.Transform3dFromMatrix3dAndFixedPoint3d(oMSApp.Matrix3dFromVectorAndRotationAngle(oMSApp.Point3dFromXYZ(0.0, 0.0, 1.0), oMSApp.ActiveSettings.Angle), oMSApp.Point3dZero()));
 
                 // Any userRotation other than Absolute or Relative throws; Relative adds no
@@ -671,7 +673,7 @@ namespace BraviLia
         }
         public static DPoint3d ToUor(this DPoint3d p)
         {
-            ModelInfo modelInfo = m_activeModel.GetModelInfo();
+            ModelInfo modelInfo = Session.Instance.GetActiveDgnModel().GetModelInfo();
 
             double UorPerMaster = modelInfo.UorPerMaster;
             DPoint3d GlobalOrgin = modelInfo.GlobalOrigin;

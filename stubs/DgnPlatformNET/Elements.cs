@@ -59,7 +59,8 @@ namespace Bentley.DgnPlatformNET.Elements
 
         public ElementId ElementId => new ElementId(data.Id);
 
-        public DgnModelRef DgnModelRef => new DgnModel(Model);
+        /// <summary>An element of a referenced model is reached through its attachment.</summary>
+        public DgnModelRef DgnModelRef => Model.AsAttachment != null ? new DgnAttachment(Model.AsAttachment) : (DgnModelRef)new DgnModel(Model);
 
         public MSElementType ElementType
         {

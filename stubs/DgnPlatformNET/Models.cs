@@ -28,6 +28,8 @@ namespace Bentley.DgnPlatformNET
         }
 
         public abstract DgnModel GetDgnModel();
+
+        public bool IsDgnAttachment => this is DgnAttachment;
     }
 
     public class DgnModel : DgnModelRef
@@ -58,14 +60,6 @@ namespace Bentley.DgnPlatformNET
         public override DgnModel GetDgnModel() => this;
 
         public string ModelName => StandInModel.Name;
-
-        public bool IsDgnAttachment => StandInModel.AsAttachment != null;
-
-        public DgnAttachment AsDgnAttachment()
-        {
-            AttachmentData attachment = StandInModel.AsAttachment;
-            return attachment == null ? null : new DgnAttachment(attachment);
-        }
 
         /// <summary>The element (top-level or within a cell) with the id, or null.</summary>
         public Element FindElementById(ElementId id)

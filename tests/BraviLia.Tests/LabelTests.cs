@@ -96,6 +96,7 @@ namespace BraviLia.Tests
             PlaceAssemblyAndPost();
             var setting = PeltelinSigns.labelSettings.SignLabelSettings[0];
             setting.Shapes = true;
+            Host.File.TextStyles.Last().Justification = (int)Bentley.Interop.MicroStationDGN.MsdTextJustification.msdTextJustificationCenterCenter;
             try
             {
                 var label = Label(new DrawPanelLabelLocate(), assembly, 100, 100);
@@ -103,6 +104,11 @@ namespace BraviLia.Tests
                 Assert.Equal("True", LabelItem(label).Values["HasShape"]);
                 var shape = Shapes().Single();
                 Assert.Equal(label.Id.ToString(), shape.FindItem("SignITL", "SignShapesIT").Values["LabelId"]);
+                // The oval of a centered label is centered on it, its sides bulging outward.
+                var lines = shape.Children.Where(c => c.Kind == ElementKind.Line).SelectMany(c => c.Points).ToArray();
+                double left = lines.Min(p => p.X), right = lines.Max(p => p.X);
+                Assert.Equal((label.Range.Low.X + label.Range.High.X) / 2, (left + right) / 2, 6);
+                Assert.All(shape.Children.Where(c => c.Kind == ElementKind.Arc), arc => Assert.True(arc.Points[1].X < left || arc.Points[1].X > right));
 
                 Bentley.DgnPlatformNET.Elements.Element.FromStandIn(label).DeleteFromModel();
                 Assert.Empty(Shapes());

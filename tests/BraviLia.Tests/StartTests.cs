@@ -21,6 +21,18 @@ namespace BraviLia.Tests
             Assert.Contains(ORDSignsApp.appSettings.panelDefs, d => d.PanelName == "R1-1" && d.Sizes.Count > 0);
             Assert.Equal("Signs Proposed", ORDSignsApp.appSettings.GetStateLayer("Proposed"));
             Assert.NotEmpty(PeltelinSigns.labelSettings.SignLabelSettings);
+
+            // Where a comma separates decimals, the saved spacings read the same.
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(1.5, new LabelSettings().SignLabelSettings[0].PanelSpacing);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]

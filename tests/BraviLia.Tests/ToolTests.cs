@@ -244,6 +244,36 @@ namespace BraviLia.Tests
         }
 
         [Fact]
+        public void CopyFindsAPostWithoutAConnectorByNameAndCopiesNothingFromIt()
+        {
+            TestDrawing.Open();
+            Settings.Default.userConnectOnPlace = false;
+            var (assembly, post) = Place("SGN-001", 0, 0, 0, -10);
+            var label = LabelPost(post, 0, -20);
+            // A connector of an older version, without ids.
+            var older = Host.ActiveModel.Add(new ElementData { Kind = ElementKind.Line, Points = { new DPoint3d(0, 0, 0), new DPoint3d(0, -10, 0) } });
+            var olderConnector = new ConnectorItemType(Element.FromStandIn(older));
+            olderConnector.Attach();
+            olderConnector.AssemblyName = "SGN-001";
+
+            // Neither the post nor its label leads to an assembly.
+            foreach (var picked in new[] { post, label })
+            {
+                CopyAssemblyTool.InstallNewInstance();
+                Host.Pick(picked.Id, 0, -10);
+                Host.DataPoint(50, -10);
+                Assert.Single(Item("SignAssemblyIT"));
+            }
+
+            CopyAssemblyTool.InstallNewInstance();
+            Host.Pick(assembly.Id, 0, 0);
+            Host.Motion(50, 0);
+            Host.DataPoint(50, 0);
+
+            Assert.Equal(50, Item("SignPostIT", "AssemblyName", "SGN-002").Single().Origin.X, 6);
+        }
+
+        [Fact]
         public void CopyAcrossTheRoadLandsAtTheCursorTurnedToTheRoad()
         {
             TestDrawing.Open();
@@ -323,9 +353,20 @@ namespace BraviLia.Tests
             Host.Pick(post.Id, 10, -10);
             var oldConnector = Item("SignConnectorIT").Single();
             Settings.Default.userConnectOnPlace = true;
+            // The connector leads to the referenced post.
+            ORDSignsApp.microstation.CommandState.StartLocate(new DrawPostCountLabelLocate());
+            Host.Pick(post.Id, 10, -25);
+            Assert.Equal(new[] { "1 POST" }, Item("SignLabelIT").Single().TextLines);
+
+            // Element ids are the file's own: an element of the active file with the post's id
+            // does not stop the pick (the connector refresh still finds posts by id alone).
+            var sameId = Host.ActiveModel.Add(new ElementData { Kind = ElementKind.Line, Points = { new DPoint3d(90, 0, 0), new DPoint3d(99, 0, 0) } });
+            sameId.Id = post.Id;
 
             MoveReferenceAttachmentTool.InstallNewInstance();
-            Host.Pick(post.Id, 10, -10);
+            Host.ActiveCommand.Pick(post, new DPoint3d(10, -10, 0));
+            Assert.Equal("Select new position data point.", Host.Prompts.Last());
+            Host.ActiveModel.Delete(sameId);
             Host.Motion(20, -15);
             Host.DataPoint(30, -20);
 
