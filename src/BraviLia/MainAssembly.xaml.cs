@@ -409,11 +409,13 @@ namespace BraviLia
         {
             try
             {
+                // Closing the popup resets the panel mode, so the mode is read first.
+                var panelMode = this.panelMode;
                 this.popupLocation.IsOpen = false;
                 var locationButton = (System.Windows.Controls.Button)sender;
                 var location = locationButton.Content.ToString();
 
-                if (this.panelMode == "Relocate")
+                if (panelMode == "Relocate")
                 {
                     this.tbStep.Text = this.lastStep;
 
@@ -2112,11 +2114,10 @@ namespace BraviLia
                 this.cbApp.Text = panelDef.App;
                 this.cbClass.Text = panelDef.ClassName;
 
-                // Picks the entry whose text holds the panel name. If several match, the last one
-                // in the list wins.
+                // Picks the entry of the panel name, built as "name [description]".
                 for (var i = 0; i < this.cbName.Items.Count; i++)
                 {
-                    if (this.cbName.Items[i].ToString().Contains(panelDef.PanelName))
+                    if (this.cbName.Items[i].ToString().StartsWith(panelDef.PanelName + " ["))
                         this.cbName.Text = this.cbName.Items[i].ToString();
                 }
 
@@ -2236,6 +2237,9 @@ namespace BraviLia
                     e.Handled = true;
                     return;
                 }
+                // The angle the box would hold with the typed text in place of the selection.
+                var box = (TextBox)sender;
+                double.TryParse(box.Text.Remove(box.SelectionStart, box.SelectionLength).Insert(box.SelectionStart, text), out angle);
                 if (angle <= -360 || angle >= 360)
                     e.Handled = true;
             }

@@ -156,8 +156,9 @@ namespace APP.PeltelinSigns.Forms
                     return;
                 }
 
-                // The angle is still 0 here, so this range test always passes; typed characters
-                // are rejected only by the character filter above.
+                // The angle the box would hold with the typed text in place of the selection.
+                TextBox box = (TextBox)sender;
+                double.TryParse(box.Text.Remove(box.SelectionStart, box.SelectionLength).Insert(box.SelectionStart, text), out angle);
                 if ((angle > -360) && (angle < 360))
                 {
                 }

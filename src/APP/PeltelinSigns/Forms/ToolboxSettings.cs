@@ -549,8 +549,9 @@ namespace APP.PeltelinSigns.Forms
                 return;
             }
 
-            // Any text without "Right" falls back to Top. The combo only offers "Top" and "Right".
-            if (cboAlignment.Text.Contains("Right"))
+            // Any item without "Right" falls back to Top. The combo only offers "Top" and "Right".
+            // The selected item is read: the combo's text still shows the previous one here.
+            if ((cboAlignment.SelectedItem as ComboBoxItem)?.Content.ToString().Contains("Right") == true)
             {
                 m_frm.tabMain.Alignment = System.Windows.Forms.TabAlignment.Right;
             }
