@@ -374,6 +374,16 @@ namespace BraviLia.Tests
             var connector = Item("SignConnectorIT").Single();
             Assert.NotEqual(oldConnector.Id, connector.Id);
             Assert.Contains(connector.Points, p => p.Y < -15);
+
+            // With the referenced post gone from its file, the connected post left is counted.
+            var activePost = Item("SignPostIT").Single();
+            ORDSignsApp.microstation.CommandState.StartLocate(new DrawConnector());
+            Host.Pick(assembly.Id, 0, 0);
+            Host.Pick(activePost.Id, 0, -10);
+            reference.Elements.Remove(reference.Elements.Single(e => e.Id == post.Id));
+            ORDSignsApp.microstation.CommandState.StartLocate(new DrawPostCountLabelLocate());
+            Host.Pick(activePost.Id, 0, -25);
+            Assert.Equal(new[] { "1 POST" }, Item("SignLabelIT", "Id", activePost.Id.ToString()).Single().TextLines);
         }
 
         [Fact]
