@@ -88,19 +88,7 @@ namespace SignsCommon
         {
             SignAssembly copy = (SignAssembly)MemberwiseClone();
             copy.Panels = Panels.Select(a => a.Copy()).ToList();
-            copy.Post = new SignPost
-            {
-                AssemblyName = Post.AssemblyName,
-                PayName = Post.PayName,
-                PayItem = Post.PayItem,
-                Units = Post.Units,
-                Installation = Post.Installation,
-                Mounting = Post.Mounting,
-                State = Post.State,
-                SignType = Post.SignType,
-                Option = Post.Option,
-                BlockName = Post.BlockName
-            };
+            copy.Post = Post.Copy();
             return copy;
         }
 

@@ -15,5 +15,10 @@ namespace SignsCommon
         public string SignType { get; set; } = string.Empty;
         public string Option { get; set; } = string.Empty;
         public string BlockName { get; set; } = string.Empty;
+
+        public SignPost Copy()
+        {
+            return (SignPost)MemberwiseClone();
+        }
     }
 }
