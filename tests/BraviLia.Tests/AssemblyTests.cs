@@ -9,7 +9,7 @@ using Xunit;
 
 namespace BraviLia.Tests
 {
-    /// <summary>Jobs 4-10: the assemblies of the Assembly Creation tab.</summary>
+    /// <summary>The assemblies of the Assembly Creation tab.</summary>
     public class AssemblyTests
     {
         /// <summary>Places the current assembly's panels, then its post, as the placement buttons start them.</summary>

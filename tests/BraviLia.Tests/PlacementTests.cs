@@ -9,7 +9,7 @@ using NetElement = Bentley.DgnPlatformNET.Elements.Element;
 
 namespace BraviLia.Tests
 {
-    /// <summary>JOBS.md 11-13: panels and posts placed at a point and along an alignment.</summary>
+    /// <summary>Panels and posts placed at a point and along an alignment.</summary>
     public class PlacementTests
     {
         /// <summary>As buttonSignPlacement_Click outside edit mode: false when the name is refused.</summary>

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace BraviLia.Tests
 {
-    /// <summary>Jobs 15-24: the Tools and Settings tab.</summary>
+    /// <summary>The Tools and Settings tab.</summary>
     public class ToolTests
     {
         /// <summary>Places an R1-1 assembly at (x, y) and its post at (px, py) with the placement
