@@ -146,7 +146,7 @@ namespace BraviLia
         {
             foreach (string id in this.assemblyAndPanelIds)
             {
-                LabelItemType labelItemType = ElementUtility.FindLabelItemTypeForAssembyId(id, this.labelItemTypes);
+                LabelItemType labelItemType = ElementUtility.FindLabelItemTypeForAssemblyId(id, this.labelItemTypes);
                 {
                     if (labelItemType != null)
                     {

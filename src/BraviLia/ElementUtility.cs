@@ -118,7 +118,7 @@ namespace BraviLia
         {
             // An empty or null station gives "STA. N/A". Otherwise "12+50.00" gives "STA.
             // 12+50.00".
-            string newStationLaber = $"STA. {(string.IsNullOrEmpty(station) ? "N/A" : station)}";
+            string newStationLabel = $"STA. {(string.IsNullOrEmpty(station) ? "N/A" : station)}";
             if (postLabelElement is TextNodeElement)
             {
                 Bentley.Interop.MicroStationDGN.TextNodeElement tne = ORDSignsApp.microstation.ActiveModelReference.GetElementByID64((long)postLabelElement.ElementId).AsTextNodeElement();
@@ -129,7 +129,7 @@ namespace BraviLia
                     // holds a "+" is replaced and rewritten.
                     if (tne.TextLine[i].Contains("+"))
                     {
-                        tne.TextLine[i] = newStationLaber;
+                        tne.TextLine[i] = newStationLabel;
                         tne.Redraw(Bentley.Interop.MicroStationDGN.MsdDrawingMode.msdDrawingModeNormal);
                         tne.Rewrite();
                     }
@@ -140,7 +140,7 @@ namespace BraviLia
                 // A single-line label is replaced only when it already holds a "+".
                 if (tne.Text.Contains("+"))
                 {
-                    tne.Text = newStationLaber;
+                    tne.Text = newStationLabel;
                     tne.Redraw(Bentley.Interop.MicroStationDGN.MsdDrawingMode.msdDrawingModeNormal);
                     tne.Rewrite();
                 }
@@ -475,7 +475,7 @@ namespace BraviLia
             string fileName = split[0];
             string modelName = split[1];
             string logicalName = split[2];
-            string elementId2 = split[3];
+            string elementIdText = split[3];
             foreach (DgnAttachment attachment in ORDSignsApp.GetActiveDgnModel().GetDgnAttachments())
             {
 
@@ -496,7 +496,7 @@ namespace BraviLia
                 {
                     continue;
                 }
-                long id = Convert.ToInt64(elementId2);
+                long id = Convert.ToInt64(elementIdText);
                 Bentley.DgnPlatformNET.ElementId elementId = new Bentley.DgnPlatformNET.ElementId(ref id);
                 Element element = model.FindElementById(elementId);
                 // The found element is moved by the reference-to-master offset so that its
@@ -533,20 +533,20 @@ namespace BraviLia
             PostItemType postItemType = new PostItemType(post);
             if (postItemType.IsValid)
             {
-                Bentley.GeometryNET.DPoint3d p3d = new Bentley.GeometryNET.DPoint3d(0, 0, 0);
-                Bentley.GeometryNET.DPoint3d p3d2 = new Bentley.GeometryNET.DPoint3d(0, 0, 0);
-                (post as CellHeaderElement).GetSnapOrigin(out p3d);
+                Bentley.GeometryNET.DPoint3d snapOrigin = new Bentley.GeometryNET.DPoint3d(0, 0, 0);
+                Bentley.GeometryNET.DPoint3d masterPoint = new Bentley.GeometryNET.DPoint3d(0, 0, 0);
+                (post as CellHeaderElement).GetSnapOrigin(out snapOrigin);
                 double uorsPerMaster = ORDSignsApp.microstation.ActiveModelReference.UORsPerMasterUnit;
                 // The snap origin is in UORs and is divided back into master units for the station
                 // lookup. For example, 25000 at 10000 UORs per master unit gives 2.5.
-                p3d2.X = p3d.X / uorsPerMaster;
-                p3d2.Y = p3d.Y / uorsPerMaster;
-                p3d2.Z = p3d.Z / uorsPerMaster;
+                masterPoint.X = snapOrigin.X / uorsPerMaster;
+                masterPoint.Y = snapOrigin.Y / uorsPerMaster;
+                masterPoint.Z = snapOrigin.Z / uorsPerMaster;
                 // The station is computed against the alignment made current here, so this call
                 // changes the current alignment as a side effect.
                 if (AlignmentUtility.SetCurrentAlignmentFromName(postItemType.Alignment))
                 {
-                    return PlacementGuide.GetStation(PeltelinSigns.m_al, p3d2);
+                    return PlacementGuide.GetStation(PeltelinSigns.m_al, masterPoint);
                 }
             }
             return string.Empty;
@@ -564,10 +564,10 @@ namespace BraviLia
                 {
                     return;
                 }
-                string newStationLaber = GetNewStation(postElement);
-                (new PostItemType(postElement)).Station = newStationLaber;
+                string newStationLabel = GetNewStation(postElement);
+                (new PostItemType(postElement)).Station = newStationLabel;
                 // An empty station gives "STA. N/A" on the label.
-                newStationLaber = $"STA. {(string.IsNullOrEmpty(newStationLaber) ? "N/A" : newStationLaber)}";
+                newStationLabel = $"STA. {(string.IsNullOrEmpty(newStationLabel) ? "N/A" : newStationLabel)}";
                 Element labelElement = PeltelinSigns.FindLabelWithPostId((long)postElement.ElementId);
                 if (labelElement is TextNodeElement)
                 {
@@ -576,7 +576,7 @@ namespace BraviLia
                     {
                         if (tne.TextLine[i].Contains("+"))
                         {
-                            tne.TextLine[i] = newStationLaber;
+                            tne.TextLine[i] = newStationLabel;
                             tne.Redraw(Bentley.Interop.MicroStationDGN.MsdDrawingMode.msdDrawingModeNormal);
                             tne.Rewrite();
                         }
@@ -587,7 +587,7 @@ namespace BraviLia
                     Bentley.Interop.MicroStationDGN.TextElement tne = ORDSignsApp.microstation.ActiveModelReference.GetElementByID64((long)labelElement.ElementId).AsTextElement();
                     if (tne.Text.Contains("+"))
                     {
-                        tne.Text = newStationLaber;
+                        tne.Text = newStationLabel;
                         tne.Redraw(Bentley.Interop.MicroStationDGN.MsdDrawingMode.msdDrawingModeNormal);
                         tne.Rewrite();
                     }
@@ -810,9 +810,9 @@ namespace BraviLia
             return FindElementById(Convert.ToInt64(connectorItemType.SourceItemId));
         }
 
-        private static Element FindAssemblyElementFromItemType(PostItemType postlItemType, List<ConnectorItemType> connectorItemTypes)
+        private static Element FindAssemblyElementFromItemType(PostItemType postItemType, List<ConnectorItemType> connectorItemTypes)
         {            
-            return FindElementById(Convert.ToInt64(FindConnectorItemTypeForPost(postlItemType, connectorItemTypes)?.SourceItemId));
+            return FindElementById(Convert.ToInt64(FindConnectorItemTypeForPost(postItemType, connectorItemTypes)?.SourceItemId));
         }
 
         /// <summary>
@@ -890,9 +890,9 @@ namespace BraviLia
             return copy;
         }
 
-        public static AssemblyItemType Copy(AssemblyItemType assembyItemType, TransformInfo transform, uint graphicGroupNumber)
+        public static AssemblyItemType Copy(AssemblyItemType assemblyItemType, TransformInfo transform, uint graphicGroupNumber)
         {
-            AssemblyItemType copy = new AssemblyItemType(CopyElement(assembyItemType.Element, transform, graphicGroupNumber));
+            AssemblyItemType copy = new AssemblyItemType(CopyElement(assemblyItemType.Element, transform, graphicGroupNumber));
             return copy;
         }
 
@@ -949,7 +949,7 @@ namespace BraviLia
         /// Only panel labels are matched. This also covers a label on the assembly itself, because
         /// the assembly id is in the list that is searched.
         /// </summary>
-        public static LabelItemType FindLabelItemTypeForAssembyId(string assemblyId, List<LabelItemType> labelItemTypes)
+        public static LabelItemType FindLabelItemTypeForAssemblyId(string assemblyId, List<LabelItemType> labelItemTypes)
         {
             foreach (LabelItemType labelItemType in labelItemTypes)
             {
@@ -1089,7 +1089,7 @@ namespace BraviLia
             // The labels found here are collected both when copying and when only gathering.
             foreach (string eachId in ids)
             {
-                labelItemType = FindLabelItemTypeForAssembyId(eachId, labelItemTypes);
+                labelItemType = FindLabelItemTypeForAssemblyId(eachId, labelItemTypes);
                 if (labelItemType != null)
                 {
                     panelLabelItemTypes.Add(labelItemType);
@@ -1115,10 +1115,10 @@ namespace BraviLia
                             if (panelItemType != null)
                             {
                                 string location = panelItemType.Location;
-                                PanelItemType newPanelItemType2 = FindPanelItemTypeForLocation(newAssemblyItemType, location);
-                                if (newPanelItemType2 != null)
+                                PanelItemType newPanelItemTypeAtLocation = FindPanelItemTypeForLocation(newAssemblyItemType, location);
+                                if (newPanelItemTypeAtLocation != null)
                                 {
-                                    id = newPanelItemType2.Element.ElementId.ToString();
+                                    id = newPanelItemTypeAtLocation.Element.ElementId.ToString();
                                 }
                             }
                         }
@@ -1150,25 +1150,25 @@ namespace BraviLia
                 ConnectorItemType connectorItemType = FindConnectorItemTypeForPost(postItemType, allConnectorItemTypes);
                 if (connectorItemType != null)
                     connectorItemTypes.Add(connectorItemType);
-                LabelItemType labelItemType2 = FindLabelItemTypeForPostItemType(postItemType, labelItemTypes);
-                if (labelItemType2 != null)
+                LabelItemType postLabelItemType = FindLabelItemTypeForPostItemType(postItemType, labelItemTypes);
+                if (postLabelItemType != null)
                 {
-                    postLabelItemTypes.Add(labelItemType2);
-                    LabelItemType newLabelItemType2 = null;
+                    postLabelItemTypes.Add(postLabelItemType);
+                    LabelItemType newPostLabelItemType = null;
                     if (transform != null)
                     {
-                        newLabelItemType2 = Copy(labelItemType2, transform, graphicGroup);
+                        newPostLabelItemType = Copy(postLabelItemType, transform, graphicGroup);
                         // The copied post label points at the copied post.
-                        newLabelItemType2.Id = newPostItemType.Element.ElementId.ToString();
+                        newPostLabelItemType.Id = newPostItemType.Element.ElementId.ToString();
                     }
-                    ShapeItemType shapeItemType2 = FindShapeItemTypeForLabelItemType(labelItemType2);
-                    if (shapeItemType2 != null)
+                    ShapeItemType postShapeItemType = FindShapeItemTypeForLabelItemType(postLabelItemType);
+                    if (postShapeItemType != null)
                     {
-                        postShapeItemTypes.Add(shapeItemType2);
+                        postShapeItemTypes.Add(postShapeItemType);
                         if (transform != null)
                         {
-                            ShapeItemType newShapeItemType2 = Copy(shapeItemType2, transform, graphicGroup);
-                            newShapeItemType2.LabelId = newLabelItemType2.Element.ElementId.ToString();
+                            ShapeItemType newPostShapeItemType = Copy(postShapeItemType, transform, graphicGroup);
+                            newPostShapeItemType.LabelId = newPostLabelItemType.Element.ElementId.ToString();
                         }
                     }                    
                 }                
@@ -1185,29 +1185,29 @@ namespace BraviLia
             // empty.
             if(transform == null){
                 result.Add(assemblyItemType.Element);
-                foreach (PostItemType postItemType3 in postItemTypes)
+                foreach (PostItemType postItemType in postItemTypes)
                 {
-                    AddElementOfItemTypeToResultsIfValid(postItemType3);
+                    AddElementOfItemTypeToResultsIfValid(postItemType);
                 }
-                foreach (LabelItemType labelItemType3 in panelLabelItemTypes)
+                foreach (LabelItemType panelLabelItemType in panelLabelItemTypes)
                 {
-                    AddElementOfItemTypeToResultsIfValid(labelItemType3);
+                    AddElementOfItemTypeToResultsIfValid(panelLabelItemType);
                 }
-                foreach (LabelItemType labelItemType4 in postLabelItemTypes)
+                foreach (LabelItemType postLabelItemType in postLabelItemTypes)
                 {
-                    AddElementOfItemTypeToResultsIfValid(labelItemType4);
+                    AddElementOfItemTypeToResultsIfValid(postLabelItemType);
                 }
-                foreach (ConnectorItemType connectorItemType2 in connectorItemTypes)
+                foreach (ConnectorItemType connectorItemType in connectorItemTypes)
                 {
-                    AddElementOfItemTypeToResultsIfValid(connectorItemType2);
+                    AddElementOfItemTypeToResultsIfValid(connectorItemType);
                 }
-                foreach (ShapeItemType shapeItemType3 in shapeItemTypes)
+                foreach (ShapeItemType panelShapeItemType in shapeItemTypes)
                 {
-                    AddElementOfItemTypeToResultsIfValid(shapeItemType3);
+                    AddElementOfItemTypeToResultsIfValid(panelShapeItemType);
                 }
-                foreach (ShapeItemType shapeItemType3 in postShapeItemTypes)
+                foreach (ShapeItemType postShapeItemType in postShapeItemTypes)
                 {
-                    AddElementOfItemTypeToResultsIfValid(shapeItemType3);
+                    AddElementOfItemTypeToResultsIfValid(postShapeItemType);
                 }
             }
             return result;

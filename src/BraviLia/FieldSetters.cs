@@ -19,7 +19,7 @@ namespace BraviLia
         /// three line segments gives four points. Segments that are neither lines nor arcs add no
         /// point.
         /// </summary>
-        private Point3d[] GetVerticesFromComplextShape(ComplexShapeElement complexShape)
+        private Point3d[] GetVerticesFromComplexShape(ComplexShapeElement complexShape)
         {
             List<Point3d> list = new List<Point3d>();
             
@@ -37,7 +37,7 @@ namespace BraviLia
 
                 if (child.IsArcElement())
                 {
-                    list.Add(((Bentley.Interop.MicroStationDGN.ChainableElement)child.AsArcElement()).StartPoint);
+                    list.Add(child.AsArcElement().StartPoint);
                 }
             }
 
@@ -58,13 +58,13 @@ namespace BraviLia
             try
             {
                 
-                Point3d[] vertices1 = GetVerticesFromComplextShape(smallComplexShape);
-                Point3d[] vertices2 = GetVerticesFromComplextShape(bigComplexShape);
+                Point3d[] smallShapeVertices = GetVerticesFromComplexShape(smallComplexShape);
+                Point3d[] bigShapeVertices = GetVerticesFromComplexShape(bigComplexShape);
 
-                for (int i = 0; i < vertices1.Count(); i++)
+                for (int i = 0; i < smallShapeVertices.Count(); i++)
                 {
-                    Point3d point = vertices1[i];
-                    Point3d[] polygon = vertices2;
+                    Point3d point = smallShapeVertices[i];
+                    Point3d[] polygon = bigShapeVertices;
                     if (0 > ORDSignsApp.microstation.Point3dInPolygonXY(ref point, ref polygon, 0.001))
                     {
                         return false;

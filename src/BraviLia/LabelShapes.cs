@@ -111,20 +111,20 @@ namespace BraviLia
 			// the side. With a height of 2, the bulge point is 1 unit out and 1 unit down.
 			poc.X = poc.X + (factor) * 0.5 * textheight;
 			poc.Y = poc.Y - 0.5 * textheight;
-			elements.Add((Element)ORDSignsApp.microstation.CreateArcElement3(element, point0, poc, point3));
+			elements.Add(ORDSignsApp.microstation.CreateArcElement3(element, point0, poc, point3));
 
 			poc = point1;
 			poc.X = poc.X - (factor) * 0.5 * textheight;
 			poc.Y = poc.Y - 0.5 * textheight;
-			elements.Add((Element)ORDSignsApp.microstation.CreateArcElement3(element, point1, poc, point2));
+			elements.Add(ORDSignsApp.microstation.CreateArcElement3(element, point1, poc, point2));
 
 		}
         //-Create elements for the sign labels oval shape: two lines on the X-axis, joined by arcs at the sides.
 		private void AssembleOvalElements()
         {
             //-Draw a line on the X-axis both above and below the text
-			elements.Add((Element)ORDSignsApp.microstation.CreateLineElement2(element, point0, point1));
-			elements.Add((Element)ORDSignsApp.microstation.CreateLineElement2(element, point2, point3));
+			elements.Add(ORDSignsApp.microstation.CreateLineElement2(element, point0, point1));
+			elements.Add(ORDSignsApp.microstation.CreateLineElement2(element, point2, point3));
             
             //-Determines the direction of the radius on the sides of the sign label.
 			factor = -1;
@@ -167,10 +167,10 @@ namespace BraviLia
         //-Draw 4 lines that will make up 1 rectangle
 		private void AssembleBoxElements()
 		{
-			elements.Add((Element)ORDSignsApp.microstation.CreateLineElement2(element, point0, point1));
-			elements.Add((Element)ORDSignsApp.microstation.CreateLineElement2(element, point1, point2));
-			elements.Add((Element)ORDSignsApp.microstation.CreateLineElement2(element, point2, point3));
-			elements.Add((Element)ORDSignsApp.microstation.CreateLineElement2(element, point3, point0));
+			elements.Add(ORDSignsApp.microstation.CreateLineElement2(element, point0, point1));
+			elements.Add(ORDSignsApp.microstation.CreateLineElement2(element, point1, point2));
+			elements.Add(ORDSignsApp.microstation.CreateLineElement2(element, point2, point3));
+			elements.Add(ORDSignsApp.microstation.CreateLineElement2(element, point3, point0));
 			
 		}
 

@@ -102,7 +102,7 @@ namespace BraviLia
                     // when assigning this rotation i need to understand 
                     // this rotation as an increement of the alignment rotation
                     // in the projection point
-                    Point3d projection = PeltelinSigns.AlignmentSelection.ElementsAsComplexString.ProjectPointOnPerpendicular2((Point3d)Point, oMSApp.Matrix3dIdentity());
+                    Point3d projection = PeltelinSigns.AlignmentSelection.ElementsAsComplexString.ProjectPointOnPerpendicular2(Point, oMSApp.Matrix3dIdentity());
                     // Angle of the direction from the picked point towards its foot on the
                     // alignment; subtracting PI below turns it to point from the alignment towards
                     // the picked point, so a user angle of 0 faces straight away from the
@@ -120,11 +120,11 @@ namespace BraviLia
                 }
 
 
-                Transform3d SnapTransfomr = oMSApp.Transform3dFromPoint3d(ref Point);
-                backupCell.Transform(SnapTransfomr);
+                Transform3d snapTransform = oMSApp.Transform3dFromPoint3d(ref Point);
+                backupCell.Transform(snapTransform);
                 if (oMSApp.ActiveModelReference.Is3D)
                 {
-                    element.Transform(SnapTransfomr);
+                    element.Transform(snapTransform);
                     element.Redraw(DrawMode);
                 }
                 backupCell.Redraw(DrawMode);
@@ -142,7 +142,7 @@ namespace BraviLia
                     // A new graphic group number is taken, but if a post already exists for this
                     // assembly its group is reused so the panel, post and connector select
                     // together.
-                    var aa = ORDSignsApp.microstation.UpdateGraphicGroupNumber();
+                    var graphicGroup = ORDSignsApp.microstation.UpdateGraphicGroupNumber();
 
                     var postCellElement = PeltelinSigns.FindPostFromAssemblyName(PeltelinSigns.CurAssembly.Name);
 
@@ -153,7 +153,7 @@ namespace BraviLia
                         {
                             cell = post.AsCellElement();
                         }
-                        aa = post.GraphicGroup;
+                        graphicGroup = post.GraphicGroup;
                     }
 
                     // A combined assembly's post item is attached after the search for an
@@ -165,7 +165,7 @@ namespace BraviLia
                         SignsItemTypeLibrary.AttachPostItemType(backupCell, sta, AlignmentUtility.CurrentAlignmentName);
                     }
 
-                    backupCell.GraphicGroup = aa;
+                    backupCell.GraphicGroup = graphicGroup;
                     backupCell.Rewrite();
 
                     // Stored so that a post placed next can join this panel's graphic group and
@@ -177,7 +177,7 @@ namespace BraviLia
                         if (null != element)
                         {
                             oMSApp.ActiveModelReference.AddElement(element);
-                            element.GraphicGroup = aa;
+                            element.GraphicGroup = graphicGroup;
                             element.Redraw(MsdDrawingMode.Normal);
                             element.Rewrite();
                         }
@@ -187,7 +187,7 @@ namespace BraviLia
                     // element.
                     if (cell != null)
                     {
-                        DrawConnectorLine(ORDSignsApp.Assembly2ConnectCell, cell, PeltelinSigns.CurAssembly.Name, false, aa);
+                        DrawConnectorLine(ORDSignsApp.Assembly2ConnectCell, cell, PeltelinSigns.CurAssembly.Name, false, graphicGroup);
                     }
                 }
             }
@@ -202,8 +202,8 @@ namespace BraviLia
             try
             {
                 CellElement cell = AssemblyCell.Clone().AsCellElement();
-                Matrix3d arg = oMSApp.Matrix3dFromScale(PeltelinSigns.GetAnnoScale);
-                cell.Transform(oMSApp.Transform3dFromMatrix3dAndFixedPoint3d(arg, oMSApp.Point3dZero()));
+                Matrix3d scale = oMSApp.Matrix3dFromScale(PeltelinSigns.GetAnnoScale);
+                cell.Transform(oMSApp.Transform3dFromMatrix3dAndFixedPoint3d(scale, oMSApp.Point3dZero()));
                 cell.Transform(oMSApp.Transform3dFromMatrix3dAndFixedPoint3d(oMSApp.Matrix3dFromVectorAndRotationAngle(oMSApp.Point3dFromXYZ(0.0, 0.0, 1.0), oMSApp.ActiveSettings.Angle), oMSApp.Point3dZero()));
 
                 if (Dralelin.Properties.Settings.Default.userRotation == "Absolute")
@@ -220,8 +220,8 @@ namespace BraviLia
                 // placed in a rotated view keeps its screen alignment.
                 Transform3d viewRotation = Transforms.ViewRotation(View);
                 cell.Transform(viewRotation);
-                Transform3d pt3d = oMSApp.Transform3dFromPoint3d(ref Point);
-                cell.Transform(pt3d);
+                Transform3d translation = oMSApp.Transform3dFromPoint3d(ref Point);
+                cell.Transform(translation);
                 cell.Redraw(DrawMode);
                 if (DrawMode == MsdDrawingMode.Normal)
                 {
@@ -233,14 +233,14 @@ namespace BraviLia
 
                     AttachPanelWithItemType(cell);
 
-                    var aa = ORDSignsApp.microstation.UpdateGraphicGroupNumber();
+                    var graphicGroup = ORDSignsApp.microstation.UpdateGraphicGroupNumber();
 
                     var postCellElement = PeltelinSigns.FindPostFromAssemblyName(PeltelinSigns.CurAssembly.Name);
 
                     if (null != postCellElement)
                     {
                         var post = ORDSignsApp.microstation.ActiveModelReference.GetElementByID64(postCellElement.ElementId);
-                        aa = post.GraphicGroup;
+                        graphicGroup = post.GraphicGroup;
                     }
 
                     if (PeltelinSigns.CurAssembly.Combined)
@@ -250,7 +250,7 @@ namespace BraviLia
                         SignsItemTypeLibrary.AttachPostItemType(cell, sta, AlignmentUtility.CurrentAlignmentName);
                     }
 
-                    cell.GraphicGroup = aa;
+                    cell.GraphicGroup = graphicGroup;
                     cell.Rewrite();
 
                     ORDSignsApp.Assembly2ConnectCell = cell;
@@ -269,7 +269,7 @@ namespace BraviLia
             bool IsPost)
         {
             var elements = new List<Element>();
-            var opp = ORDSignsApp.microstation;
+            var oMSApp = ORDSignsApp.microstation;
             // Only line and arc segments of the selected alignment are used; other element kinds
             // add no entry, so the returned list and the three ref lists always stay the same
             // length.
@@ -285,15 +285,15 @@ namespace BraviLia
                         var endPoint = oLine.EndPoint;
                         // A fresh line is built from the segment's end points so the projection
                         // and angle work on a plain line rather than on the alignment member.
-                        var nLine = opp.CreateLineElement2(null, startPoint, endPoint);
-                        var proj = nLine.ProjectPointOnPerpendicular2(Point, opp.Matrix3dIdentity());
+                        var nLine = oMSApp.CreateLineElement2(null, startPoint, endPoint);
+                        var proj = nLine.ProjectPointOnPerpendicular2(Point, oMSApp.Matrix3dIdentity());
                         // Every successful segment adds one entry to each list in the same order;
                         // a segment that throws is logged and adds none, which keeps the lists
                         // aligned.
                         var distToProj = Math.Abs(ORDSignsApp.microstation.Point3dDistance(Point, proj));
                         projectionDistances.Add(distToProj);
                         projections.Add(proj);
-                        projectionAngles.Add(RotationAngleFromLine(nLine, proj, Point, opp, IsPost));
+                        projectionAngles.Add(RotationAngleFromLine(nLine, proj, Point, oMSApp, IsPost));
                         elements.Add(e);
                     }
                     catch (Exception ex)
@@ -306,7 +306,7 @@ namespace BraviLia
                     try
                     {
                         var arc = e.AsArcElement();
-                        var proj = arc.ProjectPointOnPerpendicular2(Point, opp.Matrix3dIdentity());
+                        var proj = arc.ProjectPointOnPerpendicular2(Point, oMSApp.Matrix3dIdentity());
                         var distToProj = Math.Abs(ORDSignsApp.microstation.Point3dDistance(Point, proj));
                         projectionDistances.Add(distToProj);
                         projections.Add(proj);
@@ -371,9 +371,9 @@ namespace BraviLia
             // on screen; its colour comes from the jig level so it matches the jig line.
             Transform3d viewRotation = Transforms.ViewRotation(view);
             node.Transform(viewRotation);
-            Transform3d pt3d = ORDSignsApp.microstation.Transform3dFromPoint3d(ref point);
+            Transform3d translation = ORDSignsApp.microstation.Transform3dFromPoint3d(ref point);
             Level level;
-            node.Transform(pt3d);
+            node.Transform(translation);
             level = DrawingLevels.LevelFromName(Dralelin.Properties.Settings.Default.userLabelJigLayer);
             node.Color = level.ElementColor;
             return node;        
@@ -429,8 +429,8 @@ namespace BraviLia
                     angle = angle + projection_angles[index];
                 }
                 cell.Transform(oMSApp.Transform3dFromMatrix3dAndFixedPoint3d(oMSApp.Matrix3dFromVectorAndRotationAngle(oMSApp.Point3dFromXYZ(0.0, 0.0, 1.0), angle), oMSApp.Point3dZero()));
-                Transform3d pt3d = oMSApp.Transform3dFromPoint3d(ref Point);
-                cell.Transform(pt3d);
+                Transform3d translation = oMSApp.Transform3dFromPoint3d(ref Point);
+                cell.Transform(translation);
 
                 DPoint3d dpoint = new DPoint3d(Point.X, Point.Y, Point.Z);
                 var sta = GetStation(PeltelinSigns.m_al, dpoint);
@@ -452,14 +452,14 @@ namespace BraviLia
                     oMSApp.ActiveModelReference.AddElement(cell);
                     SignsItemTypeLibrary.AttachPostItemType(cell, sta, AlignmentUtility.CurrentAlignmentName);
 
-                    var aa = ORDSignsApp.microstation.UpdateGraphicGroupNumber();
+                    var graphicGroup = ORDSignsApp.microstation.UpdateGraphicGroupNumber();
                     // When a panel was placed first, the post joins that panel's graphic group.
                     if (ORDSignsApp.Assembly2ConnectCell != null)
                     {
-                        aa = ORDSignsApp.Assembly2ConnectCell.GraphicGroup;
+                        graphicGroup = ORDSignsApp.Assembly2ConnectCell.GraphicGroup;
                     }
 
-                    cell.GraphicGroup = aa;
+                    cell.GraphicGroup = graphicGroup;
 
                     // The alignment id is attached before Rewrite so that it is written together
                     // with the group number.
@@ -468,7 +468,7 @@ namespace BraviLia
 
                     if (Dralelin.Properties.Settings.Default.userConnectOnPlace && ORDSignsApp.Assembly2ConnectCell != null)
                     {
-                        DrawConnectorLine(ORDSignsApp.Assembly2ConnectCell, cell, PeltelinSigns.CurAssembly.Name, false, aa);
+                        DrawConnectorLine(ORDSignsApp.Assembly2ConnectCell, cell, PeltelinSigns.CurAssembly.Name, false, graphicGroup);
                     }
                     // Clearing this flag ends the placement command after one post is written.
                     PeltelinSigns.IsPlacementCmd = false;
@@ -525,8 +525,8 @@ namespace BraviLia
 
                 Transform3d viewRotation = Transforms.ViewRotation(View);
                 cell.Transform(viewRotation);
-                Transform3d pt3d = oMSApp.Transform3dFromPoint3d(ref Point);
-                cell.Transform(pt3d);
+                Transform3d translation = oMSApp.Transform3dFromPoint3d(ref Point);
+                cell.Transform(translation);
 
                 cell.Redraw(DrawMode);
                 if (DrawMode == MsdDrawingMode.Normal)
@@ -536,20 +536,20 @@ namespace BraviLia
                     // alignment.
                     SignsItemTypeLibrary.AttachPostItemType(cell, "", "");
 
-                    var aa = ORDSignsApp.microstation.UpdateGraphicGroupNumber();
+                    var graphicGroup = ORDSignsApp.microstation.UpdateGraphicGroupNumber();
                     if (ORDSignsApp.Assembly2ConnectCell != null)
                     {
-                        aa = ORDSignsApp.Assembly2ConnectCell.GraphicGroup;
+                        graphicGroup = ORDSignsApp.Assembly2ConnectCell.GraphicGroup;
                     }
 
-                    cell.GraphicGroup = aa;
+                    cell.GraphicGroup = graphicGroup;
 
                     cell.Rewrite();
                     if (Dralelin.Properties.Settings.Default.userConnectOnPlace)
                     {
                         // Unlike DrawPostAlignment, this call is not guarded against a missing
                         // panel; a null panel throws inside DrawConnectorLine and is logged there.
-                        DrawConnectorLine(ORDSignsApp.Assembly2ConnectCell, cell, PeltelinSigns.CurAssembly.Name, false, aa);
+                        DrawConnectorLine(ORDSignsApp.Assembly2ConnectCell, cell, PeltelinSigns.CurAssembly.Name, false, graphicGroup);
                     }
                     PeltelinSigns.IsPlacementCmd = false;
                 }
@@ -648,37 +648,37 @@ namespace BraviLia
 
         public static DPoint3d FromUor(this DPoint3d p)
         {
-            DgnModelRef dgnModelRef = (DgnModelRef)Session.Instance.GetActiveDgnModel();
+            DgnModelRef dgnModelRef = Session.Instance.GetActiveDgnModel();
             ModelInfo modelInfo = dgnModelRef.GetModelInfo();
 
             double UorPerMaster = modelInfo.UorPerMaster;
-            DPoint3d GlobalOrgin = modelInfo.GlobalOrigin;
+            DPoint3d globalOrigin = modelInfo.GlobalOrigin;
 
             // Units of resolution to master units: the global origin is removed and the result
             // divided by the count per master unit; ToUor is the exact inverse.
-            return new DPoint3d((p.X - GlobalOrgin.X) / UorPerMaster, (p.Y - GlobalOrgin.Y) / UorPerMaster, (p.Z - GlobalOrgin.Z) / UorPerMaster);
+            return new DPoint3d((p.X - globalOrigin.X) / UorPerMaster, (p.Y - globalOrigin.Y) / UorPerMaster, (p.Z - globalOrigin.Z) / UorPerMaster);
         }
-        public static double ConvertMasterToMeter(double num)
+        public static double ConvertMasterToMeter(double masterUnits)
         {
             //
             // DGN files are expected to be based on meters, but other master
             // units are possible; the design file's world settings are used,
             // which should be consistent along the design file.
 
-            return num * m_defaultUnitsToMeters;
+            return masterUnits * m_defaultUnitsToMeters;
         }
-        public static double ConvertMeterToMaster(double num)
+        public static double ConvertMeterToMaster(double meters)
         {
-            return num / m_defaultUnitsToMeters;
+            return meters / m_defaultUnitsToMeters;
         }
         public static DPoint3d ToUor(this DPoint3d p)
         {
             ModelInfo modelInfo = Session.Instance.GetActiveDgnModel().GetModelInfo();
 
             double UorPerMaster = modelInfo.UorPerMaster;
-            DPoint3d GlobalOrgin = modelInfo.GlobalOrigin;
+            DPoint3d globalOrigin = modelInfo.GlobalOrigin;
 
-            return new DPoint3d(p.X * UorPerMaster + GlobalOrgin.X, p.Y * UorPerMaster + GlobalOrgin.Y, p.Z * UorPerMaster + GlobalOrgin.Z);
+            return new DPoint3d(p.X * UorPerMaster + globalOrigin.X, p.Y * UorPerMaster + globalOrigin.Y, p.Z * UorPerMaster + globalOrigin.Z);
         }
         public static string GetStation(Alignment alignment, DPoint3d point)
         {
@@ -688,8 +688,8 @@ namespace BraviLia
             }
             // The alignment geometry is in meters, so master-unit coordinates are converted before
             // the projection; 0.0001 is the projection tolerance in meters.
-            DPoint3d point2 = new DPoint3d(ConvertMasterToMeter(point.X), ConvertMasterToMeter(point.Y), ConvertMasterToMeter(point.Z));
-            LinearPoint pSelect = alignment.LinearGeometry.ProjectPointOnPerpendicular(point2, 0.0001);
+            DPoint3d pointInMeters = new DPoint3d(ConvertMasterToMeter(point.X), ConvertMasterToMeter(point.Y), ConvertMasterToMeter(point.Z));
+            LinearPoint pSelect = alignment.LinearGeometry.ProjectPointOnPerpendicular(pointInMeters, 0.0001);
             return GetStationFromPoint(alignment, pSelect);
         }
 
@@ -724,12 +724,12 @@ namespace BraviLia
 
         static void LogPropertyNames(IDgnECInstance ecInstance)
         {
-            var enumberator = ecInstance.GetEnumerator(true, true);
+            var enumerator = ecInstance.GetEnumerator(true, true);
             var index = 0;
 
-            while (enumberator.MoveNext())
+            while (enumerator.MoveNext())
             {
-                ORDSignsApp.Log($"property[{index}] = {enumberator.Current.AccessString}");
+                ORDSignsApp.Log($"property[{index}] = {enumerator.Current.AccessString}");
 
                 index += 1;
             }
@@ -764,7 +764,7 @@ namespace BraviLia
             }
         }
 
-        public static void DrawConnectorLine(CellElement assemblyCellElement, CellElement postCellElement, string assemblyName, bool fromLocate, int gg)
+        public static void DrawConnectorLine(CellElement assemblyCellElement, CellElement postCellElement, string assemblyName, bool fromLocate, int graphicGroup)
         {
             try
             {
@@ -781,7 +781,7 @@ namespace BraviLia
                 shape_vertices.Add(temp); // high low
                 shape_vertices.Add(assemblyCellElement.Range.Low); // close
 
-                ShapeElement se = ORDSignsApp.microstation.CreateShapeElement1(null, shape_vertices.ToArray(), MsdFillMode.NotFilled);
+                ShapeElement assemblyOutline = ORDSignsApp.microstation.CreateShapeElement1(null, shape_vertices.ToArray(), MsdFillMode.NotFilled);
 
                 LineElement le = ORDSignsApp.microstation.CreateLineElement2(null, assemblyCellElement.Range.Low, assemblyCellElement.Range.High);
                 Point3d midPoint1 = le.PointAtDistance(0.5 * le.Length);
@@ -791,7 +791,7 @@ namespace BraviLia
                 // rotation about the range middle; for panels a further quarter turn is added,
                 // matching the quarter-turn offset used when panels are placed.
                 if (Math.Abs(rot) > 1e-05)
-                    se.Transform(ORDSignsApp.microstation.Transform3dFromMatrix3dAndFixedPoint3d(ORDSignsApp.microstation.Matrix3dFromVectorAndRotationAngle(ORDSignsApp.microstation.Point3dFromXYZ(0.0, 0.0, 1.0), rot + Math.PI / 2), midPoint1));
+                    assemblyOutline.Transform(ORDSignsApp.microstation.Transform3dFromMatrix3dAndFixedPoint3d(ORDSignsApp.microstation.Matrix3dFromVectorAndRotationAngle(ORDSignsApp.microstation.Point3dFromXYZ(0.0, 0.0, 1.0), rot + Math.PI / 2), midPoint1));
 
                 shape_vertices.Clear();
                 shape_vertices.Add(postCellElement.Range.Low); // low low
@@ -804,32 +804,28 @@ namespace BraviLia
                 shape_vertices.Add(temp); // high low
                 shape_vertices.Add(postCellElement.Range.Low); // close
 
-                ShapeElement ne = ORDSignsApp.microstation.CreateShapeElement1(null, shape_vertices.ToArray(), MsdFillMode.NotFilled);
+                ShapeElement postOutline = ORDSignsApp.microstation.CreateShapeElement1(null, shape_vertices.ToArray(), MsdFillMode.NotFilled);
 
                 le = ORDSignsApp.microstation.CreateLineElement2(null, postCellElement.Range.Low, postCellElement.Range.High);
                 Point3d midPoint2 = le.PointAtDistance(0.5 * le.Length);
                 rot = 0;
                 ORDSignsApp.microstation.Matrix3dIsXYRotation(postCellElement.Rotation, ref rot);
                 if (Math.Abs(rot) > 1e-05)
-                    ne.Transform(ORDSignsApp.microstation.Transform3dFromMatrix3dAndFixedPoint3d(ORDSignsApp.microstation.Matrix3dFromVectorAndRotationAngle(ORDSignsApp.microstation.Point3dFromXYZ(0.0, 0.0, 1.0), rot), midPoint2));
+                    postOutline.Transform(ORDSignsApp.microstation.Transform3dFromMatrix3dAndFixedPoint3d(ORDSignsApp.microstation.Matrix3dFromVectorAndRotationAngle(ORDSignsApp.microstation.Point3dFromXYZ(0.0, 0.0, 1.0), rot), midPoint2));
 
-                LineElement se2 = ORDSignsApp.microstation.CreateLineElement2(null, midPoint1, midPoint2);
+                LineElement centerLine = ORDSignsApp.microstation.CreateLineElement2(null, midPoint1, midPoint2);
                 temp = midPoint1;
-                LineElement l = se2;
-                ShapeElement s = se;
 
                 // The connector runs between the two range centres, trimmed to the first hit on
                 // each outline; with no hit it keeps the centre point.
-                Point3d[] p = l.GetIntersectionPoints(s, ORDSignsApp.microstation.Matrix3dIdentity());
+                Point3d[] p = centerLine.GetIntersectionPoints(assemblyOutline, ORDSignsApp.microstation.Matrix3dIdentity());
                 if (p.Count() > 0)
                 {
                     temp = p[0];
                 }
                 Point3d point = midPoint2;
 
-                s = ne;
-
-                p = l.GetIntersectionPoints(s, ORDSignsApp.microstation.Matrix3dIdentity());
+                p = centerLine.GetIntersectionPoints(postOutline, ORDSignsApp.microstation.Matrix3dIdentity());
                 if (p.Count() > 0)
                 {
                     point = p[0];
@@ -845,7 +841,7 @@ namespace BraviLia
                     ElementUtility.GetElementInstanceId(postCellElement));
 
                 // The group number is set after adding, and Rewrite writes it to the file.
-                connector.GraphicGroup = gg;
+                connector.GraphicGroup = graphicGroup;
                 connector.Rewrite();
 
                 if (fromLocate)
