@@ -34,7 +34,7 @@ namespace BraviLia
         private string panelMode = string.Empty;
 
         private string relocateLocation = string.Empty;
-        private readonly PeltelinSignsXmlPosts fsp;
+        private readonly PeltelinSignsXmlPosts xmlPosts;
 
         private readonly List<PostDef> xmlPostDefs;
 
@@ -64,9 +64,9 @@ namespace BraviLia
                         cbApp.Items.Add(application);
                 }
 
-                fsp = new PeltelinSignsXmlPosts(ORDSignsApp.appSettings.peltelinXmlDoc);
-                xmlPostDefs = fsp.GetPostDefs();
-                postDefFilter = fsp.GetPostDefs();
+                xmlPosts = new PeltelinSignsXmlPosts(ORDSignsApp.appSettings.peltelinXmlDoc);
+                xmlPostDefs = xmlPosts.GetPostDefs();
+                postDefFilter = xmlPosts.GetPostDefs();
                 // The panel search starts with the first 10 definitions, the same list an empty
                 // filter shows.
                 lvPanels.ItemsSource = ORDSignsApp.appSettings.panelDefs.Take(10);
@@ -90,8 +90,8 @@ namespace BraviLia
                 // with the pay item list.
                 try
                 {
-                    var upChar = new ItemTypeUpdater();
-                    upChar.UpdatePanelAndPostAttributes();                    
+                    var itemTypeUpdater = new ItemTypeUpdater();
+                    itemTypeUpdater.UpdatePanelAndPostAttributes();                    
                 }
                 catch (Exception exc)
                 {
@@ -307,8 +307,8 @@ namespace BraviLia
 
         private void buttonSave_Click(object sender, RoutedEventArgs e)
         {
-            var object1 = new SignAssembly();
-            object1.XMLSave(PeltelinSigns.CurAssembly);
+            var signAssembly = new SignAssembly();
+            signAssembly.XMLSave(PeltelinSigns.CurAssembly);
         }
 
         /// <summary>
@@ -529,16 +529,16 @@ namespace BraviLia
                 {
                     var tempList = new List<string>();
 
-                    foreach (var panelName in ORDSignsApp.appSettings.GetPanelNameDefs(this.cbApp.SelectedItem.ToString(), this.cbClass.SelectedItem.ToString()))
+                    foreach (var panelDef in ORDSignsApp.appSettings.GetPanelNameDefs(this.cbApp.SelectedItem.ToString(), this.cbClass.SelectedItem.ToString()))
                     {
                         // The display format here is the format that cbName_SelectionChanged
                         // splits on "[".
-                        tempList.Add(panelName.PanelName + " [" + panelName.PanelDesc + "]");
+                        tempList.Add(panelDef.PanelName + " [" + panelDef.PanelDesc + "]");
                     }
                     tempList.Sort();
-                    foreach (var items in tempList)
+                    foreach (var item in tempList)
                     {
-                        this.cbName.Items.Add(items);
+                        this.cbName.Items.Add(item);
                     }
                 }
                 if (this.cbClass.IsFocused || this.cbClass.IsDropDownOpen)
@@ -571,17 +571,17 @@ namespace BraviLia
                 }
 
                 var cbNameText = this.cbName.SelectedItem.ToString();
-                var cbDescription = string.Empty;
+                var panelDescription = string.Empty;
 
 				// Entries are built as "name [description]" in cbClass_SelectionChanged. For
 				// example "R1-1 [Stop]" gives name "R1-1" and description "[Stop]"; the opening
 				// bracket is put back and the closing one stays. An entry without "[" keeps the
 				// whole text as the name.
-				var a = this.cbName.SelectedItem.ToString().Split(new[] { '[' });
-                if (a.Length > 1)
+				var nameParts = this.cbName.SelectedItem.ToString().Split(new[] { '[' });
+                if (nameParts.Length > 1)
                 {
-                    cbNameText = a[0].Trim();
-                    cbDescription = "[" + a[1].Trim();
+                    cbNameText = nameParts[0].Trim();
+                    panelDescription = "[" + nameParts[1].Trim();
                 }
 
 				// The definition lookup trims every part, so extra spaces in the settings data do
@@ -593,8 +593,8 @@ namespace BraviLia
                 PeltelinSigns.CurPanel.PanelNameDesc = this.cbName.SelectedItem.ToString();
                 PeltelinSigns.CurPanel.PanelName = cbNameText;
 
-                if (a.Length > 1)
-                    PeltelinSigns.CurPanel.PanelDescription = cbDescription;
+                if (nameParts.Length > 1)
+                    PeltelinSigns.CurPanel.PanelDescription = panelDescription;
 
                 if (panelDef != null)
                 {
@@ -662,10 +662,10 @@ namespace BraviLia
                 var text = e.Text;
                 // Only digits, x, double quote and single quote may be typed, for sizes such as
                 // 36"x36". Other characters are swallowed. Pasted text does not raise this event.
-                var text2 = new string((from c in text
+                var allowedText = new string((from c in text
                                         where char.IsDigit(c) || c == 'x' || c == '"' || c == '\''
                                         select c).ToArray());
-                if (text != text2)
+                if (text != allowedText)
                     e.Handled = true;
             }
             catch (Exception exc)
@@ -1070,10 +1070,10 @@ namespace BraviLia
                 // Each box in the cascade is refilled from the filtered definitions that match
                 // every choice above it. Clearing a box clears its selection, which in turn clears
                 // the boxes below.
-                var a = this.postDefFilter.Where(a1 => a1.Installation == this.cbInstallation.SelectedItem.ToString()).Select(a1 => a1.Mounting).Distinct().ToList();
+                var mountings = this.postDefFilter.Where(a1 => a1.Installation == this.cbInstallation.SelectedItem.ToString()).Select(a1 => a1.Mounting).Distinct().ToList();
                 using (Dispatcher.DisableProcessing())
                 {
-                    foreach (var mounting in a)
+                    foreach (var mounting in mountings)
                         this.cbMounting.Items.Add(mounting);
                 }
             }
@@ -1096,12 +1096,12 @@ namespace BraviLia
                 if (this.cbInstallation.SelectedItem == null || this.cbMounting.SelectedItem == null)
                     return;
 
-                var a = this.postDefFilter.Where(
+                var postStates = this.postDefFilter.Where(
                         a1 => a1.Installation ==
                         this.cbInstallation.SelectedItem.ToString() && a1.Mounting == this.cbMounting.SelectedItem.ToString()).Select(a1 => a1.State).Distinct().ToList();
                 using (Dispatcher.DisableProcessing())
                 {
-                    foreach (var postState in a)
+                    foreach (var postState in postStates)
                         this.cbPostState.Items.Add(postState);
                 }
             }
@@ -1124,12 +1124,12 @@ namespace BraviLia
                     this.cbPostState.SelectedItem == null)
                     return;
 
-                var a = this.postDefFilter.Where(a1 => a1.Installation ==
+                var signTypes = this.postDefFilter.Where(a1 => a1.Installation ==
                         this.cbInstallation.SelectedItem.ToString() && a1.Mounting == this.cbMounting.SelectedItem.ToString() &&
                         a1.State == this.cbPostState.SelectedItem.ToString()).Select(a1 => a1.SignType).Distinct().ToList();
                 using (Dispatcher.DisableProcessing())
                 {
-                    foreach (var signType in a)
+                    foreach (var signType in signTypes)
                         this.cbSignType.Items.Add(signType);
                 }
             }
@@ -1154,13 +1154,13 @@ namespace BraviLia
                     this.cbPostState.SelectedItem == null || this.cbSignType.SelectedItem == null)
                     return;
 
-                var a = this.postDefFilter.Where(a1 => a1.Installation ==
+                var options = this.postDefFilter.Where(a1 => a1.Installation ==
                         this.cbInstallation.SelectedItem.ToString() && a1.Mounting == this.cbMounting.SelectedItem.ToString() &&
                         a1.State == this.cbPostState.SelectedItem.ToString() &&
                         a1.SignType == this.cbSignType.SelectedItem.ToString()).Select(a1 => a1.Option).Distinct().ToList();
                 using (Dispatcher.DisableProcessing())
                 {
-                    foreach (var option in a)
+                    foreach (var option in options)
                         this.cbOption.Items.Add(option);
                 }
             }
@@ -1609,7 +1609,7 @@ namespace BraviLia
 
                 // The check only applies to fields the current panel marks as used. Unused fields
                 // may stay empty.
-                void ErrorAndHighlightIfFieldNotUsedAndEmptyText(int panelField, string text, Control control)
+                void ErrorAndHighlightIfFieldUsedAndEmptyText(int panelField, string text, Control control)
                 {
                     if (PeltelinSigns.CurPanel.FieldsUsed[panelField] && string.IsNullOrWhiteSpace(text))
                     {
@@ -1624,12 +1624,12 @@ namespace BraviLia
                 ErrorAndHighlightIfEmptyText(this.cbName.Text, this.lblName);
                 ErrorAndHighlightIfEmptyText(this.tbSize.Text, this.lblSize);
                 ErrorAndHighlightIfEmptyText(this.cbPanelState.Text, this.lblPanelState);
-                ErrorAndHighlightIfFieldNotUsedAndEmptyText(0, this.tbField1.Text, this.lblField1);
-                ErrorAndHighlightIfFieldNotUsedAndEmptyText(1, this.tbField2.Text, this.lblField2);
-                ErrorAndHighlightIfFieldNotUsedAndEmptyText(2, this.tbField3.Text, this.lblField3);
-                ErrorAndHighlightIfFieldNotUsedAndEmptyText(3, this.tbField4.Text, this.lblField4);
-                ErrorAndHighlightIfFieldNotUsedAndEmptyText(4, this.tbField5.Text, this.lblField5);
-                ErrorAndHighlightIfFieldNotUsedAndEmptyText(5, this.tbField6.Text, this.lblField6);
+                ErrorAndHighlightIfFieldUsedAndEmptyText(0, this.tbField1.Text, this.lblField1);
+                ErrorAndHighlightIfFieldUsedAndEmptyText(1, this.tbField2.Text, this.lblField2);
+                ErrorAndHighlightIfFieldUsedAndEmptyText(2, this.tbField3.Text, this.lblField3);
+                ErrorAndHighlightIfFieldUsedAndEmptyText(3, this.tbField4.Text, this.lblField4);
+                ErrorAndHighlightIfFieldUsedAndEmptyText(4, this.tbField5.Text, this.lblField5);
+                ErrorAndHighlightIfFieldUsedAndEmptyText(5, this.tbField6.Text, this.lblField6);
 
                 if (errorExists)
                 {
@@ -1648,8 +1648,7 @@ namespace BraviLia
 				// The pay item text is split on "-". For example "123 - Sign panel" gives PayName
 				// "123" and PayItem "Sign panel". Text with no dash, or with more than one, leaves
 				// both values unchanged.
-				var splitter = '-';
-				var cbPanelElements = cbPanelOnly.Text.Split(new[] { splitter });
+				var cbPanelElements = cbPanelOnly.Text.Split(new[] { '-' });
 
                 if (cbPanelElements.Count() == 2)
                 {
@@ -1724,7 +1723,7 @@ namespace BraviLia
         }
 
 
-		private string BuildTempFileFolder()
+		private string BuildLogFolder()
         {
             var roamingAppDataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
             if (!Directory.Exists(roamingAppDataPath + @"\Phocaz"))
@@ -2229,10 +2228,10 @@ namespace BraviLia
                 var text = e.Text;
                 // Digits, minus and point only. Pasted text does not raise this event, so
                 // buttonPostPlacement_Click still parses the value.
-                var text2 = new string((from c in text
+                var allowedText = new string((from c in text
                                         where char.IsDigit(c) || c == '-' || c == '.'
                                         select c).ToArray());
-                if (text != text2)
+                if (text != allowedText)
                 {
                     e.Handled = true;
                     return;
@@ -2263,7 +2262,7 @@ namespace BraviLia
                 // The full post list is loaded first so the installation list below offers every
                 // definition. The list is narrowed by area and width again at the end.
                 this.postDefFilter.Clear();
-                this.postDefFilter = this.fsp.GetPostDefs();
+                this.postDefFilter = this.xmlPosts.GetPostDefs();
 
                 string installation, mounting, state, signType, option, blockName;
 
@@ -2291,9 +2290,9 @@ namespace BraviLia
 
                     foreach (var p in pIds)
                     {
-                        long a = p;
-                        var e1 = new ElementId(ref a);
-                        var pType = new PanelItemType(ORDSignsApp.GetActiveDgnModel().FindElementById(e1));
+                        long panelId = p;
+                        var elementId = new ElementId(ref panelId);
+                        var pType = new PanelItemType(ORDSignsApp.GetActiveDgnModel().FindElementById(elementId));
                         if (pType.IsValid && assemblySelected.Panels.Count > i)
                         {
                             assemblySelected.Panels[i].AssemblyName = pType.AssemblyName;
@@ -2326,8 +2325,7 @@ namespace BraviLia
                             assemblySelected.Panels[i].PanelOnlyPayItem = pType.PayItemNumber + " - " + pType.PayItemDescription;
                             assemblySelected.Panels[i].Units = pType.UnitOfMeasure;
 
-                            var panel = new SignPanel();
-                            panel = assemblySelected.Panels[i];
+                            var panel = assemblySelected.Panels[i];
 
                             var setter = new FieldSetters();
                             setter.SetFields(p, ref panel);
@@ -2347,7 +2345,7 @@ namespace BraviLia
                     // Highlighting and zooming follow the user settings and run only for a real
                     // selection.
                     if (Dralelin.Properties.Settings.Default.userHighlight)
-                        PeltelinSigns.HighlightAssembyInDrawing(PeltelinSigns.CurAssembly.Name);
+                        PeltelinSigns.HighlightAssemblyInDrawing(PeltelinSigns.CurAssembly.Name);
 
                     if (Dralelin.Properties.Settings.Default.userZoomUsed)
                     {
@@ -2443,7 +2441,7 @@ namespace BraviLia
             var assembly = cbi.Content as SignAssembly;
             if (assembly == null) return;
             if (Dralelin.Properties.Settings.Default.userHighlight)
-                PeltelinSigns.HighlightAssembyInDrawing(assembly.Name);
+                PeltelinSigns.HighlightAssemblyInDrawing(assembly.Name);
         }
 
         private void buttonPostPlacement_Click(object sender, RoutedEventArgs e)

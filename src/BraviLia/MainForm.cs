@@ -21,8 +21,8 @@ namespace BraviLia
         private TabPage UserSettings;
         private System.Windows.Forms.Integration.ElementHost eHostUser;
 
-        public MainAssembly mna;
-        public ToolboxLabel toolBoxLable;
+        public MainAssembly mainAssembly;
+        public ToolboxLabel toolBoxLabel;
         public ToolboxOther toolBoxOther;
         public ToolboxSettings toolBoxSettings;
         public TabControl tabMain;
@@ -45,15 +45,15 @@ namespace BraviLia
                 m_windowContent = dockManager.DockPanel(this, this.Name, this.Text, Bentley.Windowing.DockLocation.Left);
                 this.AutoOpen = false;
 
-                mna = new MainAssembly();
-                toolBoxLable = new ToolboxLabel();
+                mainAssembly = new MainAssembly();
+                toolBoxLabel = new ToolboxLabel();
                 toolBoxOther = new ToolboxOther();
                 // Unlike the other tab controls, the settings tab is given this form.
                 toolBoxSettings = new ToolboxSettings(this);
-                eHostAC.Child = mna;
+                eHostAC.Child = mainAssembly;
                 eHostAC.Visible = true;
 
-                eHostLabels.Child = toolBoxLable;
+                eHostLabels.Child = toolBoxLabel;
                 eHostLabels.Visible = true;
 
                 eHostTool.Child = toolBoxOther;

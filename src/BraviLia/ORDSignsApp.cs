@@ -139,10 +139,10 @@ namespace BraviLia
             }
 
             DPoint3d p0 = new DPoint3d(0, 0, 0);
-            ((c0 as CellHeaderElement) as DisplayableElement).GetSnapOrigin(out p0);
+            (c0 as CellHeaderElement).GetSnapOrigin(out p0);
 
             DPoint3d p1 = new DPoint3d(0, 0, 0);
-            ((c1 as CellHeaderElement) as DisplayableElement).GetSnapOrigin(out p1);
+            (c1 as CellHeaderElement).GetSnapOrigin(out p1);
 
             // Origins must match exactly, with no tolerance.
             if (false == p0.Equals(p1))

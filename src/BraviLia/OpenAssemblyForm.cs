@@ -11,7 +11,7 @@ namespace BraviLia
     /// </summary>
     public class OpenAssemblyForm : Bentley.MstnPlatformNET.WinForms.Adapter
     {
-        public OpenAssembly opn;
+        public OpenAssembly openAssembly;
         private System.ComponentModel.IContainer components;
         private System.Windows.Forms.Integration.ElementHost ehOpenAssembly;
         /// <summary>
@@ -19,7 +19,7 @@ namespace BraviLia
         /// </summary>
         public string path = string.Empty;
 
-        public OpenAssemblyForm(OpenAssembly _opn)
+        public OpenAssemblyForm(OpenAssembly openAssembly)
         {
             InitializeComponent();
 
@@ -29,8 +29,8 @@ namespace BraviLia
             // Bentley.ApplicationSpace.Utilities.DockAdapterInForm will do nothing. 
             NETDockable = false;
 
-            opn = _opn;
-            ehOpenAssembly.Child = opn;
+            this.openAssembly = openAssembly;
+            ehOpenAssembly.Child = openAssembly;
             ehOpenAssembly.Visible = true;
         }
 
@@ -38,7 +38,7 @@ namespace BraviLia
         {
             // Copied on close so callers can read the result without reaching into the hosted
             // control.
-            path = opn.path;
+            path = openAssembly.path;
         }
 
         protected override void Dispose(bool disposing)

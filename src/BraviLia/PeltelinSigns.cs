@@ -849,7 +849,7 @@ namespace BraviLia
         /// Clears all highlights first so that only the assemblies matched here are left
         /// highlighted. Every assembly whose name contains the given text is highlighted.
         /// </summary>
-        internal static void HighlightAssembyInDrawing(string assemblyName)
+        internal static void HighlightAssemblyInDrawing(string assemblyName)
         {
             try
             {
@@ -1138,10 +1138,10 @@ namespace BraviLia
             Bentley.DgnPlatformNET.ModelElementsCollection modelElements = ORDSignsApp.GetActiveDgnModel().GetGraphicElements();
             foreach (Bentley.DgnPlatformNET.Elements.Element element in modelElements)
             {
-                ShapeItemType ShapeItemType = new ShapeItemType(element);
-                if (ShapeItemType.IsValid)
+                ShapeItemType shapeItemType = new ShapeItemType(element);
+                if (shapeItemType.IsValid)
                 {
-                    if (ShapeItemType.LabelId.Contains(id.ToString()))
+                    if (shapeItemType.LabelId.Contains(id.ToString()))
                     {
                         element.DeleteFromModel();
                     }
@@ -1319,8 +1319,8 @@ namespace BraviLia
                 // kept as the base and the result is "AB-12-001".
                 if (indexOfHyphen > 0 && indexOfHyphen == oldName.Length - 4)
                 {
-                    int indexAfterHyphen = 0;
-                    if (int.TryParse(oldName.Substring(indexOfHyphen + 1), out indexAfterHyphen))
+                    int suffixNumber = 0;
+                    if (int.TryParse(oldName.Substring(indexOfHyphen + 1), out suffixNumber))
                         strName = oldName.Substring(0, indexOfHyphen);
                     else
                         strName = oldName;
@@ -1359,11 +1359,11 @@ namespace BraviLia
         /// </summary>
         internal static void ShowOpenAssembly(ref string path, ref bool loadSettings)
         {
-            APP.PeltelinSigns.Forms.OpenAssembly ass = new APP.PeltelinSigns.Forms.OpenAssembly();
-            WindowUtility.SetWindowProperties(ass, "Select Assembly", ResizeMode.CanResize);
-            ass.ShowDialog();
-            path = ass.path;
-            loadSettings = ass.chkSettings.IsChecked.Value;
+            APP.PeltelinSigns.Forms.OpenAssembly openAssembly = new APP.PeltelinSigns.Forms.OpenAssembly();
+            WindowUtility.SetWindowProperties(openAssembly, "Select Assembly", ResizeMode.CanResize);
+            openAssembly.ShowDialog();
+            path = openAssembly.path;
+            loadSettings = openAssembly.chkSettings.IsChecked.Value;
         }
 
         #region Sorting logic
@@ -1464,12 +1464,12 @@ namespace BraviLia
         /// </summary>
         private static List<SignPanel> GetSignPanelsInCurrentRow(SignAssembly assembly, int row)
         {
-            List<SignPanel> SignPanels = assembly.Panels.Where(a => a.Row == row).Where(a => a.Front == false).OrderBy(a => a.Column).ToList();
+            List<SignPanel> rowPanels = assembly.Panels.Where(a => a.Row == row).Where(a => a.Front == false).OrderBy(a => a.Column).ToList();
             if (processFront)
             {
-                SignPanels = assembly.Panels.Where(a => a.Row == row).Where(a => a.Front == true).OrderBy(a => a.Column).ToList();
+                rowPanels = assembly.Panels.Where(a => a.Row == row).Where(a => a.Front == true).OrderBy(a => a.Column).ToList();
             }
-            return SignPanels;
+            return rowPanels;
         }
 
         /// <summary>
@@ -1480,26 +1480,26 @@ namespace BraviLia
         /// </summary>
         private static void PointBuilderRight(SignAssembly assembly, int row)
         {
-            List<SignPanel> SignPanels = GetSignPanelsInCurrentRow(assembly, row);
-            if (SignPanels.Count == 0)
+            List<SignPanel> rowPanels = GetSignPanelsInCurrentRow(assembly, row);
+            if (rowPanels.Count == 0)
             {
                 return;
             }
             // Both placement point forms get the same X and Y with Z 0. Anything that later reads
             // either form sees the same position.
-            Point3d st1 = ORDSignsApp.microstation.Point3dFromXYZ(Point0X(SignPanels[SignPanels.Count - 1]), heightLast, 0.0);
-            SignPanels[SignPanels.Count - 1].BlockPlacementPoint = ORDSignsApp.microstation.Point3dFromXYZ(st1.X, st1.Y, 0);
-            SignPanels[SignPanels.Count - 1].BlockPlacementPointNet = new Bentley.GeometryNET.DPoint3d(st1.X, st1.Y, 0);
-            for (int i = SignPanels.Count - 2; i >= 0; i--)
+            Point3d st1 = ORDSignsApp.microstation.Point3dFromXYZ(Point0X(rowPanels[rowPanels.Count - 1]), heightLast, 0.0);
+            rowPanels[rowPanels.Count - 1].BlockPlacementPoint = ORDSignsApp.microstation.Point3dFromXYZ(st1.X, st1.Y, 0);
+            rowPanels[rowPanels.Count - 1].BlockPlacementPointNet = new Bentley.GeometryNET.DPoint3d(st1.X, st1.Y, 0);
+            for (int i = rowPanels.Count - 2; i >= 0; i--)
             {
                 // Add the widths of this rectangle and previous rectangle.
-                st1.X += Factor * 0.5 * (SignPanels[i + 1].BlockExtents.High.X - SignPanels[i + 1].BlockExtents.Low.X);
+                st1.X += Factor * 0.5 * (rowPanels[i + 1].BlockExtents.High.X - rowPanels[i + 1].BlockExtents.Low.X);
                 // Add the gap between the rectangles.
                 st1.X += Factor * GapWidth;
                 // add on this widths
-                st1.X += Factor * 0.5 * (SignPanels[i].BlockExtents.High.X - SignPanels[i].BlockExtents.Low.X);
-                SignPanels[i].BlockPlacementPoint = ORDSignsApp.microstation.Point3dFromXYZ(st1.X, st1.Y, 0);
-                SignPanels[i].BlockPlacementPointNet = new Bentley.GeometryNET.DPoint3d(st1.X, st1.Y, 0);
+                st1.X += Factor * 0.5 * (rowPanels[i].BlockExtents.High.X - rowPanels[i].BlockExtents.Low.X);
+                rowPanels[i].BlockPlacementPoint = ORDSignsApp.microstation.Point3dFromXYZ(st1.X, st1.Y, 0);
+                rowPanels[i].BlockPlacementPointNet = new Bentley.GeometryNET.DPoint3d(st1.X, st1.Y, 0);
             }
         }
 
@@ -1511,26 +1511,26 @@ namespace BraviLia
         /// </summary>
         private static void PointBuilder(SignAssembly assembly, int row)
         {
-            List<SignPanel> SignPanels = GetSignPanelsInCurrentRow(assembly, row);
-            if (SignPanels.Count == 0)
+            List<SignPanel> rowPanels = GetSignPanelsInCurrentRow(assembly, row);
+            if (rowPanels.Count == 0)
             {
                 return;
             }
             // The first panel of the row, by column order, anchors the row. Every other panel is
             // offset from it.
-            Point3d st1 = ORDSignsApp.microstation.Point3dFromXYZ(Point0X(SignPanels[0]), heightLast, 0.0);
-            SignPanels[0].BlockPlacementPoint = ORDSignsApp.microstation.Point3dFromXYZ(st1.X, st1.Y, 0);
-            SignPanels[0].BlockPlacementPointNet = new Bentley.GeometryNET.DPoint3d(st1.X, st1.Y, 0);
-            for (int i = 1; i < SignPanels.Count; i++)
+            Point3d st1 = ORDSignsApp.microstation.Point3dFromXYZ(Point0X(rowPanels[0]), heightLast, 0.0);
+            rowPanels[0].BlockPlacementPoint = ORDSignsApp.microstation.Point3dFromXYZ(st1.X, st1.Y, 0);
+            rowPanels[0].BlockPlacementPointNet = new Bentley.GeometryNET.DPoint3d(st1.X, st1.Y, 0);
+            for (int i = 1; i < rowPanels.Count; i++)
             {
                 // Add the widths of this rectangle and previous rectangle.
-                st1.X += 0.5 * (SignPanels[i - 1].BlockExtents.High.X - SignPanels[i - 1].BlockExtents.Low.X);
+                st1.X += 0.5 * (rowPanels[i - 1].BlockExtents.High.X - rowPanels[i - 1].BlockExtents.Low.X);
                 // Add the gap between the rectangles.
                 st1.X += GapWidth;
                 // add on this widths
-                st1.X += 0.5 * (SignPanels[i].BlockExtents.High.X - SignPanels[i].BlockExtents.Low.X);
-                SignPanels[i].BlockPlacementPoint = ORDSignsApp.microstation.Point3dFromXYZ(st1.X, st1.Y, 0);
-                SignPanels[i].BlockPlacementPointNet = new Bentley.GeometryNET.DPoint3d(st1.X, st1.Y, 0);
+                st1.X += 0.5 * (rowPanels[i].BlockExtents.High.X - rowPanels[i].BlockExtents.Low.X);
+                rowPanels[i].BlockPlacementPoint = ORDSignsApp.microstation.Point3dFromXYZ(st1.X, st1.Y, 0);
+                rowPanels[i].BlockPlacementPointNet = new Bentley.GeometryNET.DPoint3d(st1.X, st1.Y, 0);
             }
         }
 

@@ -190,8 +190,8 @@ namespace BraviLia.Tests
             int i = 0;
             foreach (long p in PeltelinSigns.GetAssemblyPanelIds(assemblySelected.Name))
             {
-                long a = p;
-                var pType = new PanelItemType(ORDSignsApp.GetActiveDgnModel().FindElementById(new ElementId(ref a)));
+                long panelId = p;
+                var pType = new PanelItemType(ORDSignsApp.GetActiveDgnModel().FindElementById(new ElementId(ref panelId)));
                 if (pType.IsValid && assemblySelected.Panels.Count > i)
                 {
                     var panel = assemblySelected.Panels[i];
@@ -206,7 +206,7 @@ namespace BraviLia.Tests
                 }
             }
             PeltelinSigns.CurAssembly = assemblySelected;
-            PeltelinSigns.HighlightAssembyInDrawing(PeltelinSigns.CurAssembly.Name);
+            PeltelinSigns.HighlightAssemblyInDrawing(PeltelinSigns.CurAssembly.Name);
             ORDSignsApp.microstation.CadInputQueue.SendKeyin("view on " + Settings.Default.userZoomView);
             PeltelinSigns.ZoomAssemblyToView(PeltelinSigns.CurAssembly.Name);
 

@@ -48,7 +48,7 @@ namespace APP.PeltelinSigns.Forms
         {
             try
             {
-                string pipeLayer = Dralelin.Properties.Settings.Default.userConnectorLayer;
+                string connectorLayer = Dralelin.Properties.Settings.Default.userConnectorLayer;
                 string JigLayer = Dralelin.Properties.Settings.Default.userLabelJigLayer;
                 // Both lists are cleared first so that calling this again after the level table
                 // changes does not add duplicate entries.
@@ -69,9 +69,9 @@ namespace APP.PeltelinSigns.Forms
                 }
 
                 //Set Connector layer combo box
-                if (cbConnectorLayer.Items.Contains(pipeLayer))
+                if (cbConnectorLayer.Items.Contains(connectorLayer))
                 {
-                    cbConnectorLayer.Text = pipeLayer;
+                    cbConnectorLayer.Text = connectorLayer;
                 }
 
                 if (cbJigLayer.Items.Contains(JigLayer))

@@ -292,16 +292,16 @@ namespace APP.PeltelinSigns.Forms
                 Bentley.Interop.MicroStationDGN.MsdMessageCenterPriority.msdMessageCenterPriorityInfo, false);
 
                 var logSB = new StringBuilder();
-                int xPanels = 0, xPanelsGood = 0;
+                int cellCount = 0, cellsPassed = 0;
                 // These hold the last element name seen at each depth, so a deeper element can be
                 // tested against its ancestors with a forward-only reader.
                 string depth1Name = string.Empty, depth2Name = string.Empty,
                     depth3Name = string.Empty, depth4Name = string.Empty,
                     depth5Name = string.Empty, depth6Name = string.Empty,
-                    depth2Name2 = string.Empty, depth2Name3 = string.Empty;
+                    className = string.Empty, classLibrary = string.Empty;
  
-                xPanels = 0;
-                xPanelsGood = 0;
+                cellCount = 0;
+                cellsPassed = 0;
                 using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(PeltelinSignsXmlDocPath))
                 {
                     System.Xml.IXmlLineInfo xmlLineInfo = reader as System.Xml.IXmlLineInfo;
@@ -320,8 +320,8 @@ namespace APP.PeltelinSigns.Forms
                                 // The Class attributes "name" and "library" apply to every Panel
                                 // below it until the next depth-2 element. GetAttribute returns
                                 // null when an attribute is absent.
-                                depth2Name2 = reader.GetAttribute("name");
-                                depth2Name3 = reader.GetAttribute("library");
+                                className = reader.GetAttribute("name");
+                                classLibrary = reader.GetAttribute("library");
                             }
                             else if (reader.Depth == 3)
                             {
@@ -339,7 +339,7 @@ namespace APP.PeltelinSigns.Forms
                                 // The total counts every Panel, including ones later skipped for a
                                 // missing block or library. For example, 10 panels with 2 missing
                                 // blocks can show at most "8/10".
-                                xPanels++;
+                                cellCount++;
 
                                 // A missing or empty block attribute is logged with its XML line
                                 // number and never counted as passed.
@@ -354,13 +354,13 @@ namespace APP.PeltelinSigns.Forms
                                 var blockName = reader.GetAttribute("block");
                                 // Guide-sign classes use the single custom guide file. All other
                                 // classes use the panel folder plus the class "library" attribute.
-                                if (BraviLia.ORDSignsApp.appSettings.UseGuideSign(depth2Name2))
+                                if (BraviLia.ORDSignsApp.appSettings.UseGuideSign(className))
                                 {
                                     panelBlockLibraryName = Dralelin.Properties.Settings.Default.userCustomGuide;
                                 }
                                 else
                                 {
-                                    panelBlockLibraryName = Dralelin.Properties.Settings.Default.userPanelBlockFolder + depth2Name3;
+                                    panelBlockLibraryName = Dralelin.Properties.Settings.Default.userPanelBlockFolder + classLibrary;
                                 }
                                 
                                 // A missing library file is logged once per Panel that refers to
@@ -390,11 +390,11 @@ namespace APP.PeltelinSigns.Forms
                                         Bentley.MstnPlatformNET.CellLibraryOptions.AddReferences)
                                         .FirstOrDefault(a => a.Name == blockName) == null)
                                     {
-                                        logSB.AppendLine("Line " + xmlLineInfo.LineNumber + ": Panel \"" + blockName + "\" not found in \"" + depth2Name3 + "\".");
+                                        logSB.AppendLine("Line " + xmlLineInfo.LineNumber + ": Panel \"" + blockName + "\" not found in \"" + classLibrary + "\".");
                                     }
                                     else
                                     {
-                                        xPanelsGood++;
+                                        cellsPassed++;
                                     }
                                 }
                             }
@@ -402,13 +402,13 @@ namespace APP.PeltelinSigns.Forms
                     }
                 }
                 // The summary shows passed/total, for example "Panel cells passed: 8/10".
-                logSB.AppendLine("Panel cells passed: " + xPanelsGood + "/" + xPanels);
+                logSB.AppendLine("Panel cells passed: " + cellsPassed + "/" + cellCount);
                 logSB.AppendLine("");
 
                 // The second pass reopens the file with a new reader and resets the counters. The
                 // depth names are overwritten as elements are read.
-                xPanels = 0;
-                xPanelsGood = 0;
+                cellCount = 0;
+                cellsPassed = 0;
                 using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(PeltelinSignsXmlDocPath))
                 {
                     System.Xml.IXmlLineInfo xmlLineInfo = reader as System.Xml.IXmlLineInfo;
@@ -461,7 +461,7 @@ namespace APP.PeltelinSigns.Forms
                                 if (depth6Name != "SignType")
                                     continue;
 
-                                xPanels++;
+                                cellCount++;
 
                                 if (string.IsNullOrEmpty(reader.GetAttribute("block_name")))
                                 {
@@ -503,13 +503,13 @@ namespace APP.PeltelinSigns.Forms
                                         BraviLia.ORDSignsApp.microstation.MessageCenter.AddMessage("Post = " + blockName, "",
                                                Bentley.Interop.MicroStationDGN.MsdMessageCenterPriority.msdMessageCenterPriorityInfo, false);
 
-                                        xPanelsGood++;
+                                        cellsPassed++;
                                     }
                                 }
                             }
                         }
                     }
-                    logSB.AppendLine("Post cells passed: " + xPanelsGood + "/" + xPanels);
+                    logSB.AppendLine("Post cells passed: " + cellsPassed + "/" + cellCount);
                 }
 
                 // The report is Cells.txt joined to SignsAppLogFileSpec with a backslash, and each
