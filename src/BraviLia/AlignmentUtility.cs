@@ -76,15 +76,15 @@ namespace BraviLia
             dgnFileName = Path.GetFileName(dgnFileName);
             var alignmentName = alignment.Name;
 
-            var betterDgnFileName = ORDSignsApp.microstation.ActiveDesignFile.Name;
-            var betterModelName = ORDSignsApp.microstation.ActiveModelReference.Name;
-            var betterModelLogicalName = ORDSignsApp.microstation.ActiveModelReference.DefaultLogicalName;
+            var activeDgnFileName = ORDSignsApp.microstation.ActiveDesignFile.Name;
+            var activeModelName = ORDSignsApp.microstation.ActiveModelReference.Name;
+            var activeModelLogicalName = ORDSignsApp.microstation.ActiveModelReference.DefaultLogicalName;
 
             // An alignment in the active file and model gets its bare name. Any other gets
             // "file:model:logical:name", for example "road.dgn:Default:Ref:CL1".
-            if (modelName == betterModelName
-                && modelNameLogical == betterModelLogicalName
-                && dgnFileName == betterDgnFileName)
+            if (modelName == activeModelName
+                && modelNameLogical == activeModelLogicalName
+                && dgnFileName == activeDgnFileName)
             {
                 return alignmentName;
             }

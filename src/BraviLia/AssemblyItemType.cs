@@ -32,15 +32,15 @@ namespace BraviLia
                 {
                     string displayName = string.Empty;
 
-                    string pnum = string.Empty;
+                    string postStation = string.Empty;
                     // The post is found by assembly name, so the station shown is the one for
                     // whichever post matches that name.
                     Element post = PeltelinSigns.FindPostFromAssemblyName(this.Name);
                     if (post != null)
-                        pnum = PeltelinSigns.GetPostStationFromElement(post);
+                        postStation = PeltelinSigns.GetPostStationFromElement(post);
 
-                    if (!string.IsNullOrWhiteSpace(this.Alignment) && !string.IsNullOrWhiteSpace(pnum))
-                        displayName = this.Name + " (" + this.Alignment + " : " + pnum + ")";
+                    if (!string.IsNullOrWhiteSpace(this.Alignment) && !string.IsNullOrWhiteSpace(postStation))
+                        displayName = this.Name + " (" + this.Alignment + " : " + postStation + ")";
                     else if (!string.IsNullOrWhiteSpace(this.Alignment))
                         displayName = this.Name + " (" + this.Alignment + ")";
                     else

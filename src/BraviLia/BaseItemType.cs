@@ -165,7 +165,7 @@ namespace BraviLia
 
         protected void LogPropertyNames(IDgnECInstance ecInstance)
         {
-            var values = ((Bentley.ECObjects.Instance.IECInstance)ecInstance).GetEnumerator(true, true);
+            var values = ecInstance.GetEnumerator(true, true);
             int index = 0;
             while (values.MoveNext())
             {

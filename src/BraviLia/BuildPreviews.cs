@@ -121,8 +121,7 @@ namespace BraviLia
                 // shows that state.
                 buildSignCells.SetPanelLevel(ref postCell, post.State);
 
-                Metafile postCellMetaFile;
-                postCellMetaFile = GetMetafileFromCell(postCell);
+                Metafile postCellMetaFile = GetMetafileFromCell(postCell);
 
                 return GetBmpImage(postCellMetaFile);
             }

@@ -84,18 +84,18 @@ namespace BraviLia
                 return false;
             }
 
-            var te = hitPath.GetCursorElement();
-            if (te == null) return false;
+            var cursorElement = hitPath.GetCursorElement();
+            if (cursorElement == null) return false;
 
             // The first data point picks the assembly or post, the second the alignment.
             if (SelectedElement == null)
             {
-                if (!SignsItemTypeLibrary.IsAssemblyElement(te) && !SignsItemTypeLibrary.IsPostElement(te))
+                if (!SignsItemTypeLibrary.IsAssemblyElement(cursorElement) && !SignsItemTypeLibrary.IsPostElement(cursorElement))
                 {
                     return false;
                 }
 
-                SelectedElement = te;
+                SelectedElement = cursorElement;
                 PeltelinSigns.HighlightGraphicGroup(SelectedElement);
                 NotificationManager.OutputPrompt("Select the new alignment.");
             }

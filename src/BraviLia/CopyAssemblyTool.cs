@@ -214,10 +214,10 @@ namespace BraviLia
                     return false;
                 }
 
-                var te = hitPath.GetCursorElement();
-                if (te == null) return false;
+                var cursorElement = hitPath.GetCursorElement();
+                if (cursorElement == null) return false;
 
-                SetData(te, ev.Point);
+                SetData(cursorElement, ev.Point);
 
                 if (Data.DynamicElements.Count > 0)
                 {

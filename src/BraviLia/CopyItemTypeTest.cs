@@ -16,89 +16,89 @@ namespace BraviLia
     {
         IDgnECInstance itemInstance { get; set; }
         int count = 0;
-        Element e1, e2;
+        Element sourceElement, targetElement;
 
         public void Accept(Element e, ref Point3d Point, View View)
         {
             try
             {
-                // e1 is the source and e2 the target; both are looked up again by ID in the active
-                // model, so both must lie in it.
-                var f = e1.ID64;
-                var el_id = new ElementId(ref f);
-                var element = ORDSignsApp.GetActiveDgnModel().FindElementById(el_id);
+                // Both picks are looked up again by ID in the active model, so both must lie in
+                // it.
+                var id64 = sourceElement.ID64;
+                var elementId = new ElementId(ref id64);
+                var element = ORDSignsApp.GetActiveDgnModel().FindElementById(elementId);
 
                 var host = new CustomItemHost(element, false);
                 itemInstance = host.GetCustomItem("SignITL", "SignPostIT");
 
-                f = e2.ID64;
-                el_id = new ElementId(ref f);
-                element = ORDSignsApp.GetActiveDgnModel().FindElementById(el_id);
+                id64 = targetElement.ID64;
+                elementId = new ElementId(ref id64);
+                element = ORDSignsApp.GetActiveDgnModel().FindElementById(elementId);
 
                 using (var lib = ItemTypeLibrary.FindByName("SignITL", ORDSignsApp.GetActiveDgnFile()))
                 {
                     host = new CustomItemHost(element, false);
 
-                    var g = lib.ItemTypes.FirstOrDefault(a => a.Name == "SignPostIT");
+                    var postItemType = lib.ItemTypes.FirstOrDefault(a => a.Name == "SignPostIT");
 
                     // The post item type is applied to the target before its properties are set;
                     // the source must already carry SignPostIT or itemInstance is null and the
                     // catch reports it.
-                    IDgnECInstance itemInstanceTo = host.ApplyCustomItem(g);
+                    IDgnECInstance itemInstanceTo = host.ApplyCustomItem(postItemType);
 
-                    ((Bentley.ECObjects.Instance.IECValueContainer)(itemInstanceTo)).GetPropertyValue("PayItemNumber").StringValue = ((Bentley.ECObjects.Instance.IECValueContainer)(itemInstance)).FindPropertyValue("PayItemNumber", false, false, false).StringValue;
+                    itemInstanceTo.GetPropertyValue("PayItemNumber").StringValue = itemInstance.FindPropertyValue("PayItemNumber", false, false, false).StringValue;
 
                     // Each property is written out at once after it is set.
                     itemInstanceTo.WriteChanges();
 
 
-                    ((Bentley.ECObjects.Instance.IECValueContainer)(itemInstanceTo)).GetPropertyValue("PayItemDescription").StringValue = ((Bentley.ECObjects.Instance.IECValueContainer)(itemInstance)).FindPropertyValue("PayItemDescription", false, false, false).StringValue;
+                    itemInstanceTo.GetPropertyValue("PayItemDescription").StringValue = itemInstance.FindPropertyValue("PayItemDescription", false, false, false).StringValue;
 
                     itemInstanceTo.WriteChanges();
 
 
-                    ((Bentley.ECObjects.Instance.IECValueContainer)(itemInstanceTo)).GetPropertyValue("UnitOfMeasure").StringValue = ((Bentley.ECObjects.Instance.IECValueContainer)(itemInstance)).FindPropertyValue("UnitOfMeasure", false, false, false).StringValue;
+                    itemInstanceTo.GetPropertyValue("UnitOfMeasure").StringValue = itemInstance.FindPropertyValue("UnitOfMeasure", false, false, false).StringValue;
 
                     itemInstanceTo.WriteChanges();
 
 
-                    ((Bentley.ECObjects.Instance.IECValueContainer)(itemInstanceTo)).GetPropertyValue("AssemblyName").StringValue = ((Bentley.ECObjects.Instance.IECValueContainer)(itemInstance)).FindPropertyValue("AssemblyName", false, false, false).StringValue;
+                    itemInstanceTo.GetPropertyValue("AssemblyName").StringValue = itemInstance.FindPropertyValue("AssemblyName", false, false, false).StringValue;
 
                     itemInstanceTo.WriteChanges();
 
 
 
-                    ((Bentley.ECObjects.Instance.IECValueContainer)(itemInstanceTo)).GetPropertyValue("Installation").StringValue = ((Bentley.ECObjects.Instance.IECValueContainer)(itemInstance)).FindPropertyValue("Installation", false, false, false).StringValue;
+                    itemInstanceTo.GetPropertyValue("Installation").StringValue = itemInstance.FindPropertyValue("Installation", false, false, false).StringValue;
 
                     itemInstanceTo.WriteChanges();
 
-                    ((Bentley.ECObjects.Instance.IECValueContainer)(itemInstanceTo)).GetPropertyValue("Mounting").StringValue = ((Bentley.ECObjects.Instance.IECValueContainer)(itemInstance)).FindPropertyValue("Mounting", false, false, false).StringValue;
-
-
-                    itemInstanceTo.WriteChanges();
-
-
-                    ((Bentley.ECObjects.Instance.IECValueContainer)(itemInstanceTo)).GetPropertyValue("State").StringValue = ((Bentley.ECObjects.Instance.IECValueContainer)(itemInstance)).FindPropertyValue("State", false, false, false).StringValue;
-
-                    itemInstanceTo.WriteChanges();
-
-                    ((Bentley.ECObjects.Instance.IECValueContainer)(itemInstanceTo)).GetPropertyValue("SignType").StringValue = ((Bentley.ECObjects.Instance.IECValueContainer)(itemInstance)).FindPropertyValue("SignType", false, false, false).StringValue;
-
-                    itemInstanceTo.WriteChanges();
-
-
-                    ((Bentley.ECObjects.Instance.IECValueContainer)(itemInstanceTo)).GetPropertyValue("Option").StringValue = ((Bentley.ECObjects.Instance.IECValueContainer)(itemInstance)).FindPropertyValue("Option", false, false, false).StringValue;
-
-                    itemInstanceTo.WriteChanges();
-
-
-                    ((Bentley.ECObjects.Instance.IECValueContainer)(itemInstanceTo)).GetPropertyValue("BlockName").StringValue = ((Bentley.ECObjects.Instance.IECValueContainer)(itemInstance)).FindPropertyValue("BlockName", false, false, false).StringValue;
+                    itemInstanceTo.GetPropertyValue("Mounting").StringValue = itemInstance.FindPropertyValue("Mounting", false, false, false).StringValue;
 
 
                     itemInstanceTo.WriteChanges();
 
 
-                    ((Bentley.ECObjects.Instance.IECValueContainer)(itemInstanceTo)).GetPropertyValue("Station").StringValue = ((Bentley.ECObjects.Instance.IECValueContainer)(itemInstance)).FindPropertyValue("Station", false, false, false).StringValue;
+                    itemInstanceTo.GetPropertyValue("State").StringValue = itemInstance.FindPropertyValue("State", false, false, false).StringValue;
+
+                    itemInstanceTo.WriteChanges();
+
+                    itemInstanceTo.GetPropertyValue("SignType").StringValue = itemInstance.FindPropertyValue("SignType", false, false, false).StringValue;
+
+                    itemInstanceTo.WriteChanges();
+
+
+                    itemInstanceTo.GetPropertyValue("Option").StringValue = itemInstance.FindPropertyValue("Option", false, false, false).StringValue;
+
+                    itemInstanceTo.WriteChanges();
+
+
+                    itemInstanceTo.GetPropertyValue("BlockName").StringValue = itemInstance.FindPropertyValue("BlockName", false, false, false).StringValue;
+
+
+                    itemInstanceTo.WriteChanges();
+
+
+                    itemInstanceTo.GetPropertyValue("Station").StringValue = itemInstance.FindPropertyValue("Station", false, false, false).StringValue;
 
                     itemInstanceTo.WriteChanges();
                 }
@@ -128,12 +128,12 @@ namespace BraviLia
         {
             if (count == 0)
             {
-                e1 = e;
+                sourceElement = e;
                 count++;
                 return;
             }
 
-            e2 = e;
+            targetElement = e;
             Accepted = true;
         }
 

@@ -408,15 +408,15 @@ namespace BraviLia
             ItemType item;
             if (ItemTypeUtility.TryGetItemType(lib, "SignPostIT", out item))
             {
-                CustomProperty prop;
-                if (ItemTypeUtility.TryGetItemTypeProperty(lib, item, "PayName", out prop))
+                CustomProperty payNameProperty;
+                if (ItemTypeUtility.TryGetItemTypeProperty(lib, item, "PayName", out payNameProperty))
                 {
-                    ItemTypeUtility.TryChangePropertyName(lib, item, prop, "PayItemNumber");
+                    ItemTypeUtility.TryChangePropertyName(lib, item, payNameProperty, "PayItemNumber");
                 }
-                CustomProperty prop2;
-                if (ItemTypeUtility.TryGetItemTypeProperty(lib, item, "PayItem", out prop2))
+                CustomProperty payItemProperty;
+                if (ItemTypeUtility.TryGetItemTypeProperty(lib, item, "PayItem", out payItemProperty))
                 {
-                    ItemTypeUtility.TryChangePropertyName(lib, item, prop2, "PayItemDescription");
+                    ItemTypeUtility.TryChangePropertyName(lib, item, payItemProperty, "PayItemDescription");
                 }
             }
                 

@@ -116,9 +116,9 @@ namespace BraviLia
 
             var movePoint = new Bentley.Interop.MicroStationDGN.Point3d
             {
-                X = (double)(pointToMove.X / uorPerMaster),
-                Y = (double)(pointToMove.Y / uorPerMaster),
-                Z = (double)(pointToMove.Z / uorPerMaster)
+                X = pointToMove.X / uorPerMaster,
+                Y = pointToMove.Y / uorPerMaster,
+                Z = pointToMove.Z / uorPerMaster
             };
 
             return ORDSignsApp.microstation.Transform3dFromPoint3d(ref movePoint);
@@ -136,11 +136,11 @@ namespace BraviLia
 
             var transform = CalculateTransform(StartPoint, endPoint);
 
-            var at = modelRef.AsAttachment;
+            var attachment = modelRef.AsAttachment;
             // The attachment is transformed in place and then written back; without Rewrite the
             // new position is not saved.
-            at.Transform(ref transform, true);
-            at.Rewrite();
+            attachment.Transform(ref transform, true);
+            attachment.Rewrite();
         }
 
         /// <summary>
@@ -186,19 +186,19 @@ namespace BraviLia
             // a move.
             if (SelectedElements.Count == 0)
             {
-                var try2 = DoLocate(ev, true, 0);
+                var hitPath = DoLocate(ev, true, 0);
 
-                if (try2 == null)
+                if (hitPath == null)
                 {
                     return false;
                 }
 
-                var te = try2.GetCursorElement();
-                if (te == null) return false;
+                var cursorElement = hitPath.GetCursorElement();
+                if (cursorElement == null) return false;
 
                 // Elements of the active model are refused, since only a referenced model can be
                 // moved.
-                if (IsElementInActiveDgnModel(te))
+                if (IsElementInActiveDgnModel(cursorElement))
                 {
                     return false;
                 }
@@ -206,7 +206,7 @@ namespace BraviLia
                 StartPoint = ev.Point;
 
 
-                SelectedModel = te.DgnModelRef.GetDgnModel();
+                SelectedModel = cursorElement.DgnModelRef.GetDgnModel();
 
                 SelectedElements = ElementUtility.GetElementsFromModel(SelectedModel);
 

@@ -372,9 +372,8 @@ namespace BraviLia
             Transform3d viewRotation = Transforms.ViewRotation(view);
             node.Transform(viewRotation);
             Transform3d translation = ORDSignsApp.microstation.Transform3dFromPoint3d(ref point);
-            Level level;
             node.Transform(translation);
-            level = DrawingLevels.LevelFromName(Dralelin.Properties.Settings.Default.userLabelJigLayer);
+            Level level = DrawingLevels.LevelFromName(Dralelin.Properties.Settings.Default.userLabelJigLayer);
             node.Color = level.ElementColor;
             return node;        
         }
