@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using Bentley.DgnPlatformNET;
 using Bentley.DgnPlatformNET.Elements;
-using Bentley.ECObjects.Instance;
 using Bentley.StandIn;
 using Dralelin.Properties;
 using Xunit;
@@ -90,7 +89,7 @@ namespace BraviLia.Tests
             var type = ItemTypeLibrary.FindByName("SignITL", ORDSignsApp.GetActiveDgnFile()).GetItemTypeByName(itemType);
             var item = new CustomItemHost(Element.FromStandIn(cell), false).ApplyCustomItem(type);
             for (int i = 0; i < values.Length; i += 2)
-                ((IECValueContainer)item).GetPropertyValue(values[i]).StringValue = values[i + 1];
+                item.GetPropertyValue(values[i]).StringValue = values[i + 1];
             item.WriteChanges();
             return cell;
         }

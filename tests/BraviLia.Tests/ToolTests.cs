@@ -33,7 +33,7 @@ namespace BraviLia.Tests
                 Host.Pick(alignment.Elements[0].Id, px, py);
             }
             Host.DataPoint(px, py);
-            return (Item("SignAssemblyIT", "Name", name).Single(), Item("SignPostIT", "AssemblyName", name).Single());
+            return (ElementsWithItem("SignAssemblyIT", "Name", name).Single(), ElementsWithItem("SignPostIT", "AssemblyName", name).Single());
         }
 
         /// <summary>Places a "Panel and Post Combined" R1-1 assembly at (x, y) along an alignment on y = 0.</summary>
@@ -44,7 +44,7 @@ namespace BraviLia.Tests
             ORDSignsApp.microstation.CommandState.StartLocate(new DSPAlignmentLocate());
             Host.Pick(alignment.Elements[0].Id, x, 0);
             Host.DataPoint(x, y);
-            return Item("SignAssemblyIT", "Name", name).Single();
+            return ElementsWithItem("SignAssemblyIT", "Name", name).Single();
         }
 
         /// <summary>Labels the post at (x, y) with the Labels tab's post label command.</summary>
@@ -52,11 +52,11 @@ namespace BraviLia.Tests
         {
             ORDSignsApp.microstation.CommandState.StartLocate(new DrawPostLabelLocate());
             Host.Pick(post.Id, x, y);
-            return Item("SignLabelIT", "Id", post.Id.ToString()).Last();
+            return ElementsWithItem("SignLabelIT", "Id", post.Id.ToString()).Last();
         }
 
         /// <summary>The elements of the model (default: active) with the item type whose property has the value.</summary>
-        static ElementData[] Item(string itemType, string property = null, string value = null, ModelData model = null) =>
+        static ElementData[] ElementsWithItem(string itemType, string property = null, string value = null, ModelData model = null) =>
             (model ?? Host.ActiveModel).Elements.Where(e => e.FindItem("SignITL", itemType) is CustomItemData i
                 && (property == null || (i.Values.TryGetValue(property, out var v) && v == value))).ToArray();
 
@@ -70,13 +70,13 @@ namespace BraviLia.Tests
             TestDrawing.Open();
             Settings.Default.userConnectOnPlace = false;
             var (assembly, post) = Place("SGN-001", 0, 0, 0, -10);
-            Assert.Empty(Item("SignConnectorIT"));
+            Assert.Empty(ElementsWithItem("SignConnectorIT"));
 
             ORDSignsApp.microstation.CommandState.StartLocate(new DrawConnector());
             Host.Pick(assembly.Id, 0, 0);
             Host.Pick(post.Id, 0, -10);
 
-            var connector = Item("SignConnectorIT").Single();
+            var connector = ElementsWithItem("SignConnectorIT").Single();
             Assert.Equal(assembly.Id.ToString(), Value(connector, "SignConnectorIT", "SourceItemId"));
             Assert.Equal(post.Id.ToString(), Value(connector, "SignConnectorIT", "TargetItemId"));
             Assert.Equal(assembly.GraphicGroup, connector.GraphicGroup);
@@ -138,7 +138,7 @@ namespace BraviLia.Tests
         {
             TestDrawing.Open();
             var (assembly, post) = Place("SGN-001", 5, 5, 5, -10);
-            var oldConnector = Item("SignConnectorIT").Single();
+            var oldConnector = ElementsWithItem("SignConnectorIT").Single();
             DRange3d before = assembly.Range;
             Host.ActiveModel.AnnotationScale = 2;
 
@@ -147,7 +147,7 @@ namespace BraviLia.Tests
             Assert.Equal(2, assembly.Scale.X, 6);
             Assert.Equal(new DPoint3d(5, 5, 0), assembly.Origin);
             Assert.Equal(2 * (before.High.X - before.Low.X), assembly.Range.High.X - assembly.Range.Low.X, 6);
-            var connector = Item("SignConnectorIT").Single();
+            var connector = ElementsWithItem("SignConnectorIT").Single();
             Assert.NotEqual(oldConnector.Id, connector.Id);
             Assert.Equal(post.Id.ToString(), Value(connector, "SignConnectorIT", "TargetItemId"));
         }
@@ -231,16 +231,16 @@ namespace BraviLia.Tests
             Host.Motion(50, 0);
             Host.DataPoint(50, 0);
 
-            var copy = Item("SignAssemblyIT", "Name", "SGN-002").Single();
+            var copy = ElementsWithItem("SignAssemblyIT", "Name", "SGN-002").Single();
             Assert.Equal(50, copy.Origin.X, 6);
             Assert.Equal(assembly.Children.Count(c => c.FindItem("SignITL", "SignPanelIT") != null),
                 copy.Children.Count(c => c.FindItem("SignITL", "SignPanelIT") != null));
-            var copiedPost = Item("SignPostIT", "AssemblyName", "SGN-002").Single();
+            var copiedPost = ElementsWithItem("SignPostIT", "AssemblyName", "SGN-002").Single();
             Assert.Equal(50, copiedPost.Origin.X, 6);
-            Assert.Single(Item("SignLabelIT", "Id", copiedPost.Id.ToString()));
-            var connector = Item("SignConnectorIT", "SourceItemId", copy.Id.ToString()).Single();
+            Assert.Single(ElementsWithItem("SignLabelIT", "Id", copiedPost.Id.ToString()));
+            var connector = ElementsWithItem("SignConnectorIT", "SourceItemId", copy.Id.ToString()).Single();
             Assert.Equal(copiedPost.Id.ToString(), Value(connector, "SignConnectorIT", "TargetItemId"));
-            Assert.Equal(2, Item("SignConnectorIT").Length);
+            Assert.Equal(2, ElementsWithItem("SignConnectorIT").Length);
         }
 
         [Fact]
@@ -262,7 +262,7 @@ namespace BraviLia.Tests
                 CopyAssemblyTool.InstallNewInstance();
                 Host.Pick(picked.Id, 0, -10);
                 Host.DataPoint(50, -10);
-                Assert.Single(Item("SignAssemblyIT"));
+                Assert.Single(ElementsWithItem("SignAssemblyIT"));
             }
 
             CopyAssemblyTool.InstallNewInstance();
@@ -270,7 +270,7 @@ namespace BraviLia.Tests
             Host.Motion(50, 0);
             Host.DataPoint(50, 0);
 
-            Assert.Equal(50, Item("SignPostIT", "AssemblyName", "SGN-002").Single().Origin.X, 6);
+            Assert.Equal(50, ElementsWithItem("SignPostIT", "AssemblyName", "SGN-002").Single().Origin.X, 6);
         }
 
         [Fact]
@@ -286,7 +286,7 @@ namespace BraviLia.Tests
                 Host.Pick(cl.Elements[0].Id, 60, 0);
                 Host.DataPoint(60, y);
             }
-            var post = Item("SignPostIT").Single();
+            var post = ElementsWithItem("SignPostIT").Single();
             // A post label with its shape, whose cell origin is at (0, 0).
             var setting = PeltelinSigns.labelSettings.SignLabelSettings[0];
             setting.Shapes = true;
@@ -305,8 +305,8 @@ namespace BraviLia.Tests
             Host.DataPoint(300, -6);
 
             // The picked post at the cursor, the assembly beyond it, facing away from the road.
-            var copy = Item("SignAssemblyIT", "Name", "SGN-002").Single();
-            var copiedPost = Item("SignPostIT", "AssemblyName", "SGN-002").Single();
+            var copy = ElementsWithItem("SignAssemblyIT", "Name", "SGN-002").Single();
+            var copiedPost = ElementsWithItem("SignPostIT", "AssemblyName", "SGN-002").Single();
             Assert.Equal((300.0, -6.0), (Math.Round(copiedPost.Origin.X, 6), Math.Round(copiedPost.Origin.Y, 6)));
             Assert.Equal((300.0, -12.0), (Math.Round(copy.Origin.X, 6), Math.Round(copy.Origin.Y, 6)));
             Assert.Equal(-1, copy.Rotation.Multiply(new DVector3d(1, 0, 0)).Y, 6);
@@ -324,11 +324,11 @@ namespace BraviLia.Tests
             Host.Motion(50, 10);
             Host.DataPoint(50, 10);
 
-            Assert.Equal(2, Item("SignAssemblyIT").Length);
-            var copy = Item("SignAssemblyIT", "Name", "SGN-002").Single();
+            Assert.Equal(2, ElementsWithItem("SignAssemblyIT").Length);
+            var copy = ElementsWithItem("SignAssemblyIT", "Name", "SGN-002").Single();
             Assert.Equal("SGN-002", Value(copy, "SignPostIT", "AssemblyName"));
             Assert.StartsWith("0+50", Value(copy, "SignPostIT", "Station"));
-            Assert.Empty(Item("SignConnectorIT"));
+            Assert.Empty(ElementsWithItem("SignConnectorIT"));
         }
 
         [Fact]
@@ -347,16 +347,16 @@ namespace BraviLia.Tests
             reference.AsAttachment = attachment;
             reference.DefaultLogicalName = "ref1";
             Host.ActiveModel.Attachments.Add(attachment);
-            var post = Item("SignPostIT", model: reference).Single();
+            var post = ElementsWithItem("SignPostIT", model: reference).Single();
             ORDSignsApp.microstation.CommandState.StartLocate(new DrawConnector());
             Host.Pick(assembly.Id, 0, 0);
             Host.Pick(post.Id, 10, -10);
-            var oldConnector = Item("SignConnectorIT").Single();
+            var oldConnector = ElementsWithItem("SignConnectorIT").Single();
             Settings.Default.userConnectOnPlace = true;
             // The connector leads to the referenced post.
             ORDSignsApp.microstation.CommandState.StartLocate(new DrawPostCountLabelLocate());
             Host.Pick(post.Id, 10, -25);
-            Assert.Equal(new[] { "1 POST" }, Item("SignLabelIT").Single().TextLines);
+            Assert.Equal(new[] { "1 POST" }, ElementsWithItem("SignLabelIT").Single().TextLines);
 
             // Element ids are the file's own: an element of the active file with the post's id
             // does not stop the pick (the connector refresh still finds posts by id alone).
@@ -371,19 +371,19 @@ namespace BraviLia.Tests
             Host.DataPoint(30, -20);
 
             Assert.Equal(new DVector3d(20, -10, 0), attachment.ReferenceToMaster.Translation);
-            var connector = Item("SignConnectorIT").Single();
+            var connector = ElementsWithItem("SignConnectorIT").Single();
             Assert.NotEqual(oldConnector.Id, connector.Id);
             Assert.Contains(connector.Points, p => p.Y < -15);
 
             // With the referenced post gone from its file, the connected post left is counted.
-            var activePost = Item("SignPostIT").Single();
+            var activePost = ElementsWithItem("SignPostIT").Single();
             ORDSignsApp.microstation.CommandState.StartLocate(new DrawConnector());
             Host.Pick(assembly.Id, 0, 0);
             Host.Pick(activePost.Id, 0, -10);
             reference.Elements.Remove(reference.Elements.Single(e => e.Id == post.Id));
             ORDSignsApp.microstation.CommandState.StartLocate(new DrawPostCountLabelLocate());
             Host.Pick(activePost.Id, 0, -25);
-            Assert.Equal(new[] { "1 POST" }, Item("SignLabelIT", "Id", activePost.Id.ToString()).Single().TextLines);
+            Assert.Equal(new[] { "1 POST" }, ElementsWithItem("SignLabelIT", "Id", activePost.Id.ToString()).Single().TextLines);
         }
 
         [Fact]
